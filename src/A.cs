@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+
+/// <summary>
+/// Lists the fields and properties of one type that take part in data-contract serialization.
+/// FieldInfos[i] pairs with FieldDataMembers[i], and PropertyInfos[i] with PropertyDataMembers[i].
+/// The Initialize methods keep these pairs in step.
+/// </summary>
+internal sealed class MemberSerializationInfo
+{
+    private System.Type type;
+    private bool hasDataContract;
+    private System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> fieldDataMembers;
+    private System.Collections.Generic.IList<System.Reflection.FieldInfo> fieldInfos;
+    private System.Collections.Generic.IList<System.Reflection.PropertyInfo> propertyInfos;
+    private System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> propertyDataMembers;
+
+    public System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> GetFieldDataMembers()
+    {
+        return this.fieldDataMembers;
+    }
+
+    private void SetFieldDataMembers(System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> value)
+    {
+        this.fieldDataMembers = value;
+    }
+
+    public System.Collections.Generic.IList<System.Reflection.FieldInfo> GetFieldInfos()
+    {
+        return this.fieldInfos;
+    }
+
+    private void SetFieldInfos(System.Collections.Generic.IList<System.Reflection.FieldInfo> value)
+    {
+        this.fieldInfos = value;
+    }
+
+    public System.Collections.Generic.IList<System.Reflection.PropertyInfo> GetPropertyInfos()
+    {
+        return this.propertyInfos;
+    }
+
+    private void SetPropertyInfos(System.Collections.Generic.IList<System.Reflection.PropertyInfo> value)
+    {
+        this.propertyInfos = value;
+    }
+
+    public System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> GetPropertyDataMembers()
+    {
+        return this.propertyDataMembers;
+    }
+
+    private void SetPropertyDataMembers(System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> value)
+    {
+        this.propertyDataMembers = value;
+    }
+
+    public MemberSerializationInfo(System.Type type)
+    {
+        if (type == null) {
+            throw new System.ArgumentNullException("type", "type cannot be null.");
+        }
+        this.type = type;
+        // Only the type's own DataContractAttribute counts, since inherit is false. This flag must
+        // be set before the two Initialize calls, which both read it.
+        this.hasDataContract = type.GetCustomAttributes(typeof(System.Runtime.Serialization.DataContractAttribute), false).Length > 0;
+        InitializeFields();
+        InitializeProperties();
+    }
+
+    private void InitializeFields()
+    {
+        this.SetFieldDataMembers(new System.Collections.Generic.List<System.Runtime.Serialization.DataMemberAttribute>());
+        this.SetFieldInfos(new System.Collections.Generic.List<System.Reflection.FieldInfo>());
+        // With a data contract, non-public fields are scanned too, but IsFieldIncluded later keeps
+        // only those carrying DataMember. Without one, every public instance field is kept unless
+        // it is filtered out below.
+        System.Reflection.FieldInfo[] fields = this.hasDataContract ? this.type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) : this.type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+        System.Collections.Generic.IEnumerable<System.Reflection.FieldInfo> source = fields;
+        System.Collections.Generic.IEnumerable<Pair<System.Reflection.FieldInfo, object[]>> withAttributes = source.Select(new Func<System.Reflection.FieldInfo, Pair<System.Reflection.FieldInfo, object[]>>(CreateFieldPair));
+        System.Collections.Generic.IEnumerable<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> withDataMember = withAttributes.Select(new Func<Pair<System.Reflection.FieldInfo, object[]>, MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>>(AttachFieldDataMember));
+        System.Collections.Generic.IEnumerable<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> serializable = withDataMember.Where(new Func<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, bool>(IsSerializableField));
+        System.Collections.Generic.IEnumerable<InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>> members = serializable.Select(new Func<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>>(ToFieldMember));
+        foreach (InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute> member in members.Where(new Func<InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>, bool>(this.IsFieldIncluded))) {
+            System.Runtime.Serialization.DataMemberAttribute selected;
+            System.Runtime.Serialization.DataMemberAttribute created;
+            // This can only be null when the type has no data contract, because IsFieldIncluded
+            // drops such members otherwise.
+            if (member.GetMember() == null) {
+                created = new System.Runtime.Serialization.DataMemberAttribute();
+                created.EmitDefaultValue = true;
+                created.IsRequired = false;
+                selected = created;
+            } else {
+                selected = member.GetMember();
+            }
+            System.Runtime.Serialization.DataMemberAttribute dataMember = selected;
+            // A null or empty Name falls back to the field's own name. The name is written into
+            // the attribute instance held here.
+            dataMember.Name = !System.String.IsNullOrEmpty(dataMember.Name) ? dataMember.Name : member.GetInfo().Name;
+            GetFieldDataMembers().Add(dataMember);
+            GetFieldInfos().Add(member.GetInfo());
+        }
+    }
+
+    private void InitializeProperties()
+    {
+        this.SetPropertyInfos(new System.Collections.Generic.List<System.Reflection.PropertyInfo>());
+        SetPropertyDataMembers(new System.Collections.Generic.List<System.Runtime.Serialization.DataMemberAttribute>());
+        // Same visibility rule as for fields: non-public properties are scanned only under a data
+        // contract.
+        System.Reflection.PropertyInfo[] properties = hasDataContract ? type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) : type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+        System.Collections.Generic.IEnumerable<System.Reflection.PropertyInfo> source = properties;
+        System.Collections.Generic.IEnumerable<AttributePair<System.Reflection.PropertyInfo, object[]>> withAttributes = source.Select(new Func<System.Reflection.PropertyInfo, AttributePair<System.Reflection.PropertyInfo, object[]>>(CreatePropertyPair));
+        System.Collections.Generic.IEnumerable<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> withDataMember = withAttributes.Select(new Func<AttributePair<System.Reflection.PropertyInfo, object[]>, ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>>(AttachPropertyDataMember));
+        System.Collections.Generic.IEnumerable<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> serializable = withDataMember.Where(new Func<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, bool>(IsSerializableProperty));
+        System.Collections.Generic.IEnumerable<InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>> members = serializable.Select(new Func<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>>(ToPropertyMember));
+        foreach (InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute> member in members.Where(new Func<InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>, bool>(this.IsPropertyIncluded))) {
+            System.Runtime.Serialization.DataMemberAttribute selected;
+            System.Runtime.Serialization.DataMemberAttribute created;
+            // Null only when the type has no data contract. The default then emits default values
+            // and is not required.
+            if (member.GetMember() == null) {
+                created = new System.Runtime.Serialization.DataMemberAttribute();
+                created.EmitDefaultValue = true;
+                created.IsRequired = false;
+                selected = created;
+            } else {
+                selected = member.GetMember();
+            }
+            System.Runtime.Serialization.DataMemberAttribute dataMember = selected;
+            // A null or empty Name falls back to the property's own name.
+            dataMember.Name = !System.String.IsNullOrEmpty(dataMember.Name) ? dataMember.Name : member.GetInfo().Name;
+            GetPropertyDataMembers().Add(dataMember);
+            GetPropertyInfos().Add(member.GetInfo());
+        }
+    }
+
+    private static Pair<System.Reflection.FieldInfo, object[]> CreateFieldPair(System.Reflection.FieldInfo field)
+    {
+        return new Pair<System.Reflection.FieldInfo, object[]>(field, field.GetCustomAttributes(false));
+    }
+
+    private static MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> AttachFieldDataMember(Pair<System.Reflection.FieldInfo, object[]> pair)
+    {
+        // Only the first DataMemberAttribute is used. Attributes inherited by the member are not
+        // looked at, since inherit is false.
+        return new MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>(pair, pair.GetSecond().OfType<System.Runtime.Serialization.DataMemberAttribute>().FirstOrDefault());
+    }
+
+    private static bool IsSerializableField(MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    {
+        // const (literal) fields are never serialized, whatever attributes they carry.
+        if (!pair.GetOuter().GetFirst().IsLiteral) {
+            return pair.GetOuter().GetSecond().OfType<System.Runtime.Serialization.IgnoreDataMemberAttribute>().Count() == 0;
+        }
+        return false;
+    }
+
+    private static InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute> ToFieldMember(MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    {
+        System.Reflection.FieldInfo field = pair.GetOuter().GetFirst();
+        return new InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>(field, pair.GetMember());
+    }
+
+    private bool IsFieldIncluded(InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute> member)
+    {
+        if (this.hasDataContract) {
+            return member.GetMember() != null;
+        }
+        return true;
+    }
+
+    private static AttributePair<System.Reflection.PropertyInfo, object[]> CreatePropertyPair(System.Reflection.PropertyInfo property)
+    {
+        return new AttributePair<System.Reflection.PropertyInfo, object[]>(property, property.GetCustomAttributes(false));
+    }
+
+    private static ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> AttachPropertyDataMember(AttributePair<System.Reflection.PropertyInfo, object[]> pair)
+    {
+        return new ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>(pair, pair.GetAttribute().OfType<System.Runtime.Serialization.DataMemberAttribute>().FirstOrDefault());
+    }
+
+    private static bool IsSerializableProperty(ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    {
+        // A property needs both a getter and a setter. Get-only or set-only properties are skipped
+        // even when marked DataMember.
+        if (pair.GetOuterLink().GetParameter().CanRead) {
+            if (pair.GetOuterLink().GetParameter().CanWrite) {
+                return pair.GetOuterLink().GetAttribute().OfType<System.Runtime.Serialization.IgnoreDataMemberAttribute>().Count() == 0;
+            }
+        }
+        return false;
+    }
+
+    private static InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute> ToPropertyMember(ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    {
+        System.Reflection.PropertyInfo property = pair.GetOuterLink().GetParameter();
+        return new InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>(property, pair.GetInnerMember());
+    }
+
+    private bool IsPropertyIncluded(InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute> member)
+    {
+        if (this.hasDataContract) {
+            return member.GetMember() != null;
+        }
+        return true;
+    }
+}
+
+/// <summary>
+/// Separate value-to-index maps, one per key type.
+/// </summary>
+internal sealed class KeyIndexTable
+{
+    private System.Collections.Generic.Dictionary<bool, int> boolIndexes = new System.Collections.Generic.Dictionary<bool, int>();
+    private System.Collections.Generic.Dictionary<long, int> longIndexes = new System.Collections.Generic.Dictionary<long, int>();
+    private System.Collections.Generic.Dictionary<float, int> floatIndexes = new System.Collections.Generic.Dictionary<float, int>();
+    private System.Collections.Generic.Dictionary<double, int> doubleIndexes = new System.Collections.Generic.Dictionary<double, int>();
+    private System.Collections.Generic.Dictionary<System.DateTime, int> dateTimeIndexes = new System.Collections.Generic.Dictionary<System.DateTime, int>();
+    private System.Collections.Generic.Dictionary<string, int> stringIndexes = new System.Collections.Generic.Dictionary<string, int>();
+
+    public bool ContainsBool(bool value)
+    {
+        return this.boolIndexes.ContainsKey(value);
+    }
+
+    public bool ContainsLong(long value)
+    {
+        return this.longIndexes.ContainsKey(value);
+    }
+
+    public bool ContainsFloat(float value)
+    {
+        return this.floatIndexes.ContainsKey(value);
+    }
+
+    public bool ContainsDouble(double value)
+    {
+        return this.doubleIndexes.ContainsKey(value);
+    }
+
+    /// <summary>
+    /// DateTime equality compares ticks only, so values with the same ticks but a different Kind
+    /// share one entry.
+    /// </summary>
+    public bool ContainsDateTime(System.DateTime value)
+    {
+        return this.dateTimeIndexes.ContainsKey(value);
+    }
+
+    public bool ContainsString(string value)
+    {
+        return this.stringIndexes.ContainsKey(value);
+    }
+
+    /// <summary>
+    /// Throws KeyNotFoundException for a value that was never set, so check the matching Contains
+    /// method first.
+    /// </summary>
+    public int GetBoolIndex(bool value)
+    {
+        return this.boolIndexes[value];
+    }
+
+    public int GetLongIndex(long value)
+    {
+        return this.longIndexes[value];
+    }
+
+    public int GetFloatIndex(float value)
+    {
+        return this.floatIndexes[value];
+    }
+
+    public int GetDoubleIndex(double value)
+    {
+        return this.doubleIndexes[value];
+    }
+
+    public int GetDateTimeIndex(System.DateTime value)
+    {
+        return this.dateTimeIndexes[value];
+    }
+
+    public int GetStringIndex(string value)
+    {
+        return this.stringIndexes[value];
+    }
+
+    /// <summary>
+    /// Set overwrites any index already stored for the same value. It never adds a duplicate.
+    /// </summary>
+    public void SetBoolIndex(bool value, int index)
+    {
+        this.boolIndexes[value] = index;
+    }
+
+    public void SetLongIndex(long value, int index)
+    {
+        this.longIndexes[value] = index;
+    }
+
+    public void SetFloatIndex(float value, int index)
+    {
+        this.floatIndexes[value] = index;
+    }
+
+    public void SetDoubleIndex(double value, int index)
+    {
+        this.doubleIndexes[value] = index;
+    }
+
+    /// <summary>
+    /// A null string key makes the Dictionary throw ArgumentNullException, and ContainsString and
+    /// GetStringIndex do the same.
+    /// </summary>
+    public void SetStringIndex(string value, int index)
+    {
+        this.stringIndexes[value] = index;
+    }
+
+    public void SetDateTimeIndex(System.DateTime value, int index)
+    {
+        this.dateTimeIndexes[value] = index;
+    }
+}
+
+internal static class KeystreamCipher
+{
+    /// <summary>
+    /// data is changed in place and the same array is returned. An empty buffer comes back
+    /// unchanged, though seed is still read.
+    /// </summary>
+    public static byte[] XorWithKeystream(byte[] seed, byte[] data)
+    {
+        // seed must hold at least three bytes (indexes 0 to 2), or an IndexOutOfRangeException is
+        // thrown before data is touched.
+        byte seedByte = seed[1];
+        int length = data.Length;
+        // C# binds + tighter than ^, so this is (length + 11) ^ (seedByte + 7), cut to its low
+        // byte. For a 5-byte buffer and seedByte 0 that gives 16 ^ 7 = 23.
+        byte previous = (byte)(length + 11 ^ seedByte + 7);
+        // Example: seed[0] = 0x01, seed[2] = 0x02 and previous = 23 give 0x0201 + 184 = 697.
+        uint state = (uint)(seed[0] | seed[2] << 8) + ((uint)previous << 3);
+        ushort keyBits = 0;
+        for (int i = 0; i < length; i++) {
+            if ((i & 1) == 0) {
+                // One linear congruential step, wrapping modulo 2^32 in uint. It runs only on even
+                // indexes, so one step keys two bytes.
+                state = state * 214013u + 2531011u;
+                keyBits = (ushort)(state >> 16);
+            }
+            // The low byte of the 16 drawn bits keys the even index. The shift then leaves the
+            // high byte for the odd index that follows.
+            byte keyByte = (byte)keyBits;
+            keyBits >>= 8;
+            byte current = data[i];
+            // previous + 3 is computed as an int, and the (byte) cast keeps only its low 8 bits.
+            data[i] = (byte)(current ^ seedByte ^ previous + 3 ^ keyByte);
+            // previous keeps the byte as it was before the XOR, so each output byte depends on the
+            // input byte before it. Reversing this needs the recovered bytes fed back in the same
+            // order.
+            previous = current;
+        }
+        return data;
+    }
+}
