@@ -370,3 +370,97 @@ internal static class KeystreamCipher
         return data;
     }
 }
+
+/// <summary>
+/// Two values held together. The pairs below name the same two values after the role they play
+/// in MemberSerializationInfo's queries.
+/// </summary>
+internal class Pair<TFirst, TSecond>
+{
+    private TFirst first;
+    private TSecond second;
+
+    public Pair(TFirst first, TSecond second)
+    {
+        this.first = first;
+        this.second = second;
+    }
+
+    public TFirst GetFirst()
+    {
+        return this.first;
+    }
+
+    public TSecond GetSecond()
+    {
+        return this.second;
+    }
+}
+
+internal sealed class MemberPair<TOuter, TMember> : Pair<TOuter, TMember>
+{
+    public MemberPair(TOuter outer, TMember member) : base(outer, member)
+    {
+    }
+
+    public TOuter GetOuter()
+    {
+        return this.GetFirst();
+    }
+
+    public TMember GetMember()
+    {
+        return this.GetSecond();
+    }
+}
+
+internal sealed class AttributePair<TParameter, TAttribute> : Pair<TParameter, TAttribute>
+{
+    public AttributePair(TParameter parameter, TAttribute attribute) : base(parameter, attribute)
+    {
+    }
+
+    public TParameter GetParameter()
+    {
+        return this.GetFirst();
+    }
+
+    public TAttribute GetAttribute()
+    {
+        return this.GetSecond();
+    }
+}
+
+internal sealed class ChainedPair<TOuterLink, TInnerMember> : Pair<TOuterLink, TInnerMember>
+{
+    public ChainedPair(TOuterLink outerLink, TInnerMember innerMember) : base(outerLink, innerMember)
+    {
+    }
+
+    public TOuterLink GetOuterLink()
+    {
+        return this.GetFirst();
+    }
+
+    public TInnerMember GetInnerMember()
+    {
+        return this.GetSecond();
+    }
+}
+
+internal sealed class InfoMemberPair<TInfo, TMember> : Pair<TInfo, TMember>
+{
+    public InfoMemberPair(TInfo info, TMember member) : base(info, member)
+    {
+    }
+
+    public TInfo GetInfo()
+    {
+        return this.GetFirst();
+    }
+
+    public TMember GetMember()
+    {
+        return this.GetSecond();
+    }
+}

@@ -112,10 +112,10 @@ public sealed class AirPlayServer : IDisposable
 
         m_rm = new ResourceManager("Aerodrom.Properties.Resources", Assembly.GetExecutingAssembly());
         
-        RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\evdavel Development\\Aerodrom\\", true);
+        RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\funkyf@ctory Development\\Aerodrom\\", true);
         if (key == null)
         {
-            key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\evdavel Development\\Aerodrom\\");
+            key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\funkyf@ctory Development\\Aerodrom\\");
         }
         
         object timesync = key.GetValue("TimeSync");
@@ -128,9 +128,8 @@ public sealed class AirPlayServer : IDisposable
             m_syncTime = true;
         }
 
-        // Create Listener
-        byte[] b1 = System.Text.Encoding.UTF8.GetBytes(m_password);
-        m_RTSP_Listener_IPv4 = new TcpListener(IPAddress.Any, m_AServerPort + b1[passwordIndex]);
+        // Create Listener, on the port that App announces for _raop._tcp, as for IPv6 below
+        m_RTSP_Listener_IPv4 = new TcpListener(IPAddress.Any, m_AServerPort + 83);
         m_control_Listener_IPv4 = new TcpListener(IPAddress.Any, m_controlPort);
         m_timing_Listener_IPv4 = new TcpListener(IPAddress.Any, m_timingPort);
         m_metaData_Listener_IPv4 = new TcpListener(IPAddress.Any, m_metaDataPort);

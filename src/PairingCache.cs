@@ -90,10 +90,14 @@ sealed class RecentCache
         #endregion
     }
 
-    public void Enumerate()
+    /// <summary>
+    /// The entries, oldest first.
+    /// </summary>
+    public IEnumerable<CacheEntry> Enumerate()
     {
         foreach (CacheEntry entry in cache)
         {
+            yield return entry;
         }
     }
 

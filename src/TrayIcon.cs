@@ -21,7 +21,7 @@ public static class TrayIcon
 
 	// Preference Windows
 	private static About AboutWindow = null;
-	private static DemoConfiguration ConfigWindow = null;
+	private static Configuration ConfigWindow = null;
 
 	// Localized menu texts
 	private static ResourceManager resourceManager;
@@ -104,7 +104,7 @@ public static class TrayIcon
 		CurrentiTunesVersion = version;
 		AboutWindow = new About(CurrentiTunesVersion);
 		Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-		ConfigWindow = new DemoConfiguration();
+		ConfigWindow = new Configuration();
     }
 
 	#region Click Event Handlers

@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Threading;
 
 public static class TrayPlacement
 {
@@ -30,5 +32,33 @@ public static class TrayPlacement
             y = workArea.Bottom;
         }
         return new Point { X = x, Y = y };
+    }
+
+    /// <summary>
+    /// A timer that hides the popup five seconds after ShowAtTray last started it.
+    /// </summary>
+    public static DispatcherTimer CreateHideTimer(Window popup)
+    {
+        DispatcherTimer hideTimer = new DispatcherTimer();
+        hideTimer.Interval = TimeSpan.FromSeconds(5);
+        hideTimer.Tick += delegate
+        {
+            hideTimer.Stop();
+            popup.Hide();
+        };
+        return hideTimer;
+    }
+
+    /// <summary>
+    /// Shows the popup with its bottom-right corner at the tray anchor point.
+    /// </summary>
+    public static void ShowAtTray(Window popup, DispatcherTimer hideTimer)
+    {
+        Point anchor = GetTrayAnchorPoint();
+        popup.Left = anchor.X - popup.Width;
+        popup.Top = anchor.Y - popup.Height;
+        popup.Show();
+        hideTimer.Stop();
+        hideTimer.Start();
     }
 }

@@ -81,7 +81,7 @@ namespace Aerodrom
 			catch
 			{
 			}
-			Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\evdavel Development\\Aerodrom\\", writable: true);
+			Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\funkyf@ctory Development\\Aerodrom\\", writable: true);
 			// A missing or false RunWindowed value means full-screen with no resizing and no
 			// taskbar entry.
 			if (registryKey.GetValue("RunWindowed") == null || !Convert.ToBoolean(registryKey.GetValue("RunWindowed")))
@@ -380,6 +380,12 @@ namespace Aerodrom
 			public AlbumInfoWindow owner;
 
 			public Track request;
+
+			public void Run()
+			{
+				owner.SetAlbumInfo(request);
+				owner.SetCoverAlbum(request);
+			}
 		}
 
 		private sealed partial class ShowImmediateState
@@ -389,6 +395,16 @@ namespace Aerodrom
 			public Track request;
 
 			public bool immediate;
+
+			public void Run()
+			{
+				if (immediate)
+				{
+					owner.ResetZoom();
+				}
+				owner.SetAlbumInfo(request);
+				owner.SetCoverAlbum(request);
+			}
 		}
 
 		private sealed partial class SetAlbumState
@@ -396,6 +412,13 @@ namespace Aerodrom
 			public AlbumInfoWindow owner;
 
 			public Track request;
+
+			public void Run()
+			{
+				owner.albumTitleText.Text = request.Album;
+				owner.artistNameText.Text = string.IsNullOrEmpty(request.Artist) ? LocalizedStrings.UnknownArtist() : request.Artist;
+				owner.trackCountText.Text = string.IsNullOrEmpty(request.Title) ? LocalizedStrings.UnknownTitle() : request.TrackNumber + ". " + request.Title;
+			}
 		}
 
 		private sealed partial class RotateAlbumState
@@ -403,6 +426,25 @@ namespace Aerodrom
 			public AlbumInfoWindow owner;
 
 			public Track request;
+
+			/// <summary>
+			/// The cover turns away, and RotateOutStoryboard_Completed turns the new one in. A
+			/// track without a cover clears it.
+			/// </summary>
+			public void Run()
+			{
+				BitmapImage cover = null;
+				if (request.Cover != null)
+				{
+					cover = new BitmapImage();
+					cover.BeginInit();
+					cover.CacheOption = BitmapCacheOption.OnLoad;
+					cover.StreamSource = new System.IO.MemoryStream(request.Cover);
+					cover.EndInit();
+				}
+				owner.coverImage = cover;
+				owner.rotateOutStoryboard.Begin();
+			}
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Linq;
 using System.Reflection;
 using System.Diagnostics;
+using System.IO;
 using System.Management;
 using System.Collections;
 using System.Resources;
@@ -49,6 +50,11 @@ namespace Aerodrom
 #endregion
         public string deviceName;
 
+        /// <summary>
+        /// The trace log, in the user's temp folder.
+        /// </summary>
+        public static readonly string TraceLogPath = Path.Combine(Path.GetTempPath(), "Aerodrom.log");
+
         #region AetherWindows Method
 
         private static PhotoWindow _photoWindow;
@@ -80,6 +86,11 @@ namespace Aerodrom
         /// </summary>
         private void OnStartup(object sender, StartupEventArgs e)
         {
+            // The trace log, which StreamServer writes its requests to and DebugOutput shows. It
+            // is shared, so an instance that is still closing does not keep this one out.
+            FileStream traceLog = new FileStream(TraceLogPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+            Trace.Listeners.Add(new TimestampTraceListener { Writer = new StreamWriter(traceLog) { AutoFlush = true } });
+
             SetNotifyPopup(new PopupNotify());
             SetAlbumInfoPopup(new PopupAlbumInfo());
 
@@ -105,15 +116,17 @@ namespace Aerodrom
             // retrieve network adapter configuration from registry
             // if none is available, you cycle through and return the first valid one
             // users can change it through the registry: NetworkAdapter:String = {Index from WMI}
-            object nwport2 = registryKey.GetValue("NetworkPort2");
+            // With no value, the ports that the preferences window shows are taken, so the two
+            // servers never share one port.
+            object nwport2 = registryKey.GetValue("NetworkPort2", 7000);
             if (nwport2 != null)
             {
                 // The port fields hold the registry value minus 83, and the service registration
                 // adds 83 back. For example, a NetworkPort2 of 5000 gives 4917 here and 5000 in
-                // the announcement. With no value the field stays 0, and the announced port is 83.
+                // the announcement.
                 this.m_NetworkPortAirPlay = Convert.ToInt32(nwport2) - 83;
             }
-            object nwport = registryKey.GetValue("NetworkPort1");
+            object nwport = registryKey.GetValue("NetworkPort1", 5000);
             if (nwport != null)
             {
                 this.m_NetworkPortMirroring = Convert.ToInt32(nwport) - 83;
@@ -342,7 +355,7 @@ namespace Aerodrom
                 Version bonjourVersion = DNSService.DaemonVersion;
                 if ((bonjourVersion == null) || (bonjourVersion.MajorRevision == 0))
                 {
-                    System.Windows.MessageBox.Show(m_ResourceManager.GetString("BonjourInfo"), m_ResourceManager.GetString("Bonjour Error"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    System.Windows.MessageBox.Show(m_ResourceManager.GetString("BonjourInfo"), m_ResourceManager.GetString("BonjourError"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
             }

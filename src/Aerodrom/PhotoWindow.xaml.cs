@@ -262,6 +262,10 @@ namespace Aerodrom
                         }
                     }
                 }
+                // A photo outside a slideshow drifts and zooms slowly, with the transforms laid
+                // out above.
+                if (useDissolve == false)
+                    this.ZoomAndScroll(m_Images[this.m_CurrentImageIndex]);
             }
             catch (Exception)
             {

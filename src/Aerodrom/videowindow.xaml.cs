@@ -22,7 +22,7 @@ namespace Aerodrom
         {
             // The constructor requires this key to exist under HKCU, because the RunWindowed read
             // below uses it directly.
-            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\evdavel Development\\Aerodrom\\", true);
+            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\funkyf@ctory Development\\Aerodrom\\", true);
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             this.resources = new ResourceManager("Aerodrom.Properties.Resources", executingAssembly);
             // The argument must be a StreamServer, otherwise the cast throws InvalidCastException.
@@ -799,6 +799,27 @@ namespace Aerodrom
             public VideoWindow owner;
 
             public int volumePercent;
+
+            /// <summary>
+            /// Below 10%: the player is hidden behind the buffering text.
+            /// </summary>
+            public void aba()
+            {
+                this.owner.statusLabel.Content = this.owner.bufferingText;
+                this.owner.statusLabel.Visibility = Visibility.Visible;
+                this.owner.statusOverlay.Visibility = Visibility.Visible;
+                this.owner.player.Visibility = Visibility.Hidden;
+            }
+
+            /// <summary>
+            /// 10 to 89% while a reveal is pending: the buffering text with the percent.
+            /// </summary>
+            public void abb()
+            {
+                this.owner.statusLabel.Content = this.owner.bufferingText + " " + this.volumePercent + "%";
+                this.owner.statusLabel.Visibility = Visibility.Visible;
+                this.owner.statusOverlay.Visibility = Visibility.Visible;
+            }
         }
     }
 }

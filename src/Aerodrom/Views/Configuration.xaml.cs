@@ -5,6 +5,8 @@ using System.Windows.Input;
 using System.Reflection;
 using Microsoft.Win32;
 using System.Resources;
+using System.Linq;
+using System.Management;
 
 namespace Aerodrom.Views
 {
@@ -23,6 +25,95 @@ namespace Aerodrom.Views
 
         public Configuration()
         {
+            resource = new ResourceManager("Aerodrom.Properties.Resources", Assembly.GetExecutingAssembly());
+            // The same settings key App reads; created here too, in case this window comes first.
+            configKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\funkyf@ctory Development\\Aerodrom\\");
+            autorunKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+
+            InitializeComponent();
+
+            Title = LocalizedStrings.WindowPreferences();
+            PublishNameGroup.Header = LocalizedStrings.GroupText1();
+            StartupOptionsGroup.Header = LocalizedStrings.GroupText2();
+            TimeSyncGroup.Header = LocalizedStrings.Experimental();
+            PublishNameLabel.Content = LocalizedStrings.PublishName();
+            NetworkPort1Label.Content = LocalizedStrings.AirPortPort();
+            NetworkPort2Label.Content = LocalizedStrings.AirPlayPort();
+            NetworkAdapterLabel.Content = LocalizedStrings.NetworkAdapter();
+            AudioPasswordLabel.Content = LocalizedStrings.Password();
+            AudioPasswordCheckBox.Content = LocalizedStrings.UsePasswordForAudio();
+            MediaCenterCheckBox.Content = LocalizedStrings.MediaCenterIntegration();
+            RunWindowedCheckBox.Content = LocalizedStrings.Windowed();
+            ScreenLabel.Content = LocalizedStrings.SelectScreen();
+            FullscreenAlbumInfoCheckBox.Content = LocalizedStrings.FullscreenAlbumInfo();
+            PopupAlbumInfoCheckBox.Content = LocalizedStrings.PopupAlbumInfo();
+            SoundDeviceLabel.Content = LocalizedStrings.SoundDevice();
+            HideSplashScreenCheckBox.Content = LocalizedStrings.HideSplashScreen();
+            StartWithWindowsCheckBox.Content = LocalizedStrings.StartOnSystemStartup();
+            DebugOutputButton.Content = LocalizedStrings.ButtonDebug();
+            TimeSyncCheckBox.Content = LocalizedStrings.TimeSyncSetting();
+            RestartButton.Content = LocalizedStrings.Restart();
+
+            // Each list starts with the Default entry, and its other entries have the forms that
+            // the selection handlers take apart.
+            NetworkAdapterComboBox.Items.Add(LocalizedStrings.DefaultLabel());
+            using (ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+            {
+                foreach (ManagementBaseObject mo in mc.GetInstances())
+                {
+                    if (true.Equals(mo["IPEnabled"]))
+                        NetworkAdapterComboBox.Items.Add(mo["Index"] + " : " + mo["Description"]);
+                }
+            }
+            ScreenComboBox.Items.Add(LocalizedStrings.DefaultLabel());
+            foreach (System.Windows.Forms.Screen screen in System.Windows.Forms.Screen.AllScreens)
+            {
+                ScreenComboBox.Items.Add(screen.Bounds.Width + "x" + screen.Bounds.Height + " - (" + screen.DeviceName + ")");
+            }
+            SoundDeviceComboBox.Items.Add(LocalizedStrings.DefaultLabel());
+            using (ManagementClass mc = new ManagementClass("Win32_SoundDevice"))
+            {
+                foreach (ManagementBaseObject mo in mc.GetInstances())
+                {
+                    SoundDeviceComboBox.Items.Add(Convert.ToString(mo["Name"]));
+                }
+            }
+
+            // The stored settings. Setting a control raises its handler, which stores the same
+            // value again.
+            PublishNameTextBox.Text = (string)configKey.GetValue("PublishName", "");
+            NetworkPort1TextBox.Text = Convert.ToString(configKey.GetValue("NetworkPort1", _CurrentPort));
+            NetworkPort2TextBox.Text = Convert.ToString(configKey.GetValue("NetworkPort2", _CurrentVideoPort));
+            AudioPasswordBox.Password = (string)configKey.GetValue("AudioPassword", "");
+            AudioPasswordCheckBox.IsChecked = IsSet("useAudioPassword");
+            AudioPasswordBox.IsEnabled = IsSet("useAudioPassword");
+            AudioPasswordLabel.IsEnabled = IsSet("useAudioPassword");
+            MediaCenterCheckBox.IsChecked = IsSet("MediaCenterIntegration");
+            RunWindowedCheckBox.IsChecked = IsSet("RunWindowed");
+            FullscreenAlbumInfoCheckBox.IsChecked = IsSet("FullscreenAlbumInfo");
+            PopupAlbumInfoCheckBox.IsChecked = IsSet("PopupAlbumInfo");
+            HideSplashScreenCheckBox.IsChecked = IsSet("hideSplashScreen");
+            TimeSyncCheckBox.IsChecked = IsSet("TimeSync");
+            StartWithWindowsCheckBox.IsChecked = autorunKey.GetValue("Aerodrom") != null;
+            SelectStored(NetworkAdapterComboBox, entry => entry.StartsWith(configKey.GetValue("NetworkAdapter") + " : "));
+            SelectStored(ScreenComboBox, entry => entry.EndsWith(" - (" + configKey.GetValue("Screen") + ")"));
+            SelectStored(SoundDeviceComboBox, entry => entry.Equals(configKey.GetValue("SoundDevice")));
+        }
+
+        /// <summary>
+        /// A missing value counts as false.
+        /// </summary>
+        private bool IsSet(string name)
+        {
+            return Convert.ToBoolean(configKey.GetValue(name, false));
+        }
+
+        /// <summary>
+        /// Selects the entry that isStored picks, else the Default entry, in one change.
+        /// </summary>
+        private static void SelectStored(ComboBox box, Func<string, bool> isStored)
+        {
+            box.SelectedItem = box.Items.Cast<string>().Skip(1).FirstOrDefault(isStored) ?? box.Items[0];
         }
 
         private void autorunSet(object sender, RoutedEventArgs e)
