@@ -110,7 +110,6 @@ namespace FFmpeg.DotNet.Wpf
 
         public float Volume
         {
-            get { return (float)m_player.Volume; }
             set { m_player.Volume = value; }
         }
 
