@@ -201,7 +201,7 @@ public sealed class StreamServer
             if (action == "displayCached")
             {
                 byte[] cached;
-                if (key == null || !m_photoCache.TryGetData(key, out cached))
+                if (!m_photoCache.TryGetData(key, out cached))
                 {
                     SendMessage(netstream, "HTTP/1.1 412 Precondition Failed", null, null);
                     return;
