@@ -85,9 +85,10 @@ namespace Aerodrom.Views
             NetworkPort1TextBox.Text = Convert.ToString(configKey.GetValue("NetworkPort1", _CurrentPort));
             NetworkPort2TextBox.Text = Convert.ToString(configKey.GetValue("NetworkPort2", _CurrentVideoPort));
             AudioPasswordBox.Password = (string)configKey.GetValue("AudioPassword", "");
-            AudioPasswordCheckBox.IsChecked = IsSet("useAudioPassword");
-            AudioPasswordBox.IsEnabled = IsSet("useAudioPassword");
-            AudioPasswordLabel.IsEnabled = IsSet("useAudioPassword");
+            bool useAudioPassword = IsSet("useAudioPassword");
+            AudioPasswordCheckBox.IsChecked = useAudioPassword;
+            AudioPasswordBox.IsEnabled = useAudioPassword;
+            AudioPasswordLabel.IsEnabled = useAudioPassword;
             MediaCenterCheckBox.IsChecked = IsSet("MediaCenterIntegration");
             RunWindowedCheckBox.IsChecked = IsSet("RunWindowed");
             FullscreenAlbumInfoCheckBox.IsChecked = IsSet("FullscreenAlbumInfo");
