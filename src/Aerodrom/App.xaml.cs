@@ -81,8 +81,8 @@ namespace Aerodrom
 
         /// <summary>
         /// Startup order matters. The popups and the resource manager come first because every
-        /// error dialog below reads its text through m_ResourceManager. The splash screen is shown
-        /// before the slow WMI adapter query.
+        /// error dialog below reads its text through m_ResourceManager. The splash screen, unless
+        /// the preferences hide it, is shown before the slow WMI adapter query.
         /// </summary>
         private void OnStartup(object sender, StartupEventArgs e)
         {
@@ -105,13 +105,17 @@ namespace Aerodrom
                 registryKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\funkyf@ctory Development\\Aerodrom\\");
             }
 
-            // show splash screen with closing animation
-            SplashScreen splashScreen = new SplashScreen(".\\Resources\\SplashScreen.png");
-            // Passing true lets the splash screen close itself once the application has finished
-            // loading.
-            splashScreen.Show(true);
+            // show splash screen with closing animation, unless the preferences hide it
+            if (!Convert.ToBoolean(registryKey.GetValue("hideSplashScreen", false)))
+            {
+                SplashScreen splashScreen = new SplashScreen(".\\Resources\\SplashScreen.png");
+                // Passing true lets the splash screen close itself once the application has finished
+                // loading.
+                splashScreen.Show(true);
+            }
 
-            this.m_DeviceName = System.Windows.Forms.SystemInformation.ComputerName;
+            // The name stored in the preferences, else the computer name.
+            this.m_DeviceName = (string)registryKey.GetValue("PublishName", System.Windows.Forms.SystemInformation.ComputerName);
 
             // retrieve network adapter configuration from registry
             // if none is available, you cycle through and return the first valid one
@@ -239,7 +243,7 @@ namespace Aerodrom
         #region Bonjour registering
 
         /// <summary>
-        /// The service name is the adapter MAC without colons, then '@', then the computer name,
+        /// The service name is the adapter MAC without colons, then '@', then the device name,
         /// for example "AABBCCDDEEFF@OFFICE-PC". The published port adds 83 back to the stored
         /// value.
         /// </summary>
@@ -289,7 +293,7 @@ namespace Aerodrom
         }
         
         /// <summary>
-        /// Unlike the RAOP name, this service name is the plain computer name, and deviceid keeps
+        /// Unlike the RAOP name, this service name is the plain device name, and deviceid keeps
         /// the MAC with its colons.
         /// </summary>
         void RegisterAirPlayService()
