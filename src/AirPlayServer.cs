@@ -36,6 +36,8 @@ public sealed class AirPlayServer : IDisposable
     private int m_controlPort = 6015;
     private int m_metaDataPort = 7100;
     private int m_timingPort = 6018;
+    // A request is kept up to this many bytes; the rest of a longer body is read and dropped.
+    private const int MaxCachedLength = 1024 * 1024;
 
     private string m_serverIP = new System.Net.IPAddress(0x0).ToString();
     private string m_remoteIP = new System.Net.IPAddress(0x0).ToString();
@@ -93,7 +95,7 @@ public sealed class AirPlayServer : IDisposable
     public AirPlayServer(int PreferredPort, string tPath, string deviceId, string networkAdapter, string screenToUse)
     {
         m_networkAdapter = networkAdapter;
-        m_serverAddress = NetworkHelper.GetIpAddressesByIndex(m_networkAdapter)[0];
+        m_serverAddress = NetworkHelper.GetIpAddressesByIndex(m_networkAdapter).FirstOrDefault();
         if (NetworkHelper.GetIpAddressesByIndex(m_networkAdapter).Count() > 1)
         {
             m_serverAddressAlt = NetworkHelper.GetIpAddressesByIndex(m_networkAdapter)[1];
@@ -119,6 +121,7 @@ public sealed class AirPlayServer : IDisposable
         }
         
         object timesync = key.GetValue("TimeSync");
+        key.Close();
         if (timesync == null || !Convert.ToBoolean(timesync))
         {
             m_syncTime = false;
@@ -182,16 +185,27 @@ public sealed class AirPlayServer : IDisposable
     {
         TcpClient tClient = null;
         //Terminate the remaining clients
-        foreach (TcpClient tmpClient in m_nestedTcpClients.Values)
+        lock (m_nestedTcpClients)
         {
-            tClient = tmpClient;
-            if (tClient.Connected == true)
-                tClient.Close();
+            foreach (TcpClient tmpClient in m_nestedTcpClients.Values)
+            {
+                tClient = tmpClient;
+                if (tClient.Connected == true)
+                    tClient.Close();
+            }
         }
         
         m_RTSP_Listener_IPv4.Stop();
+        m_control_Listener_IPv4.Stop();
+        m_timing_Listener_IPv4.Stop();
+        m_metaData_Listener_IPv4.Stop();
         if (m_ipv6)
+        {
             m_RTSP_Listener_IPv6.Stop();
+            m_control_Listener_IPv6.Stop();
+            m_timing_Listener_IPv6.Stop();
+            m_metaData_Listener_IPv6.Stop();
+        }
     }
 
     private void Handle_RTSP_Listener()
@@ -294,12 +308,17 @@ public sealed class AirPlayServer : IDisposable
             {
                 TcpListener listener = (TcpListener)ar.AsyncState;
                 TcpClient s_client = listener.EndAcceptTcpClient(ar);
+                // The next client is awaited first, so a failure with this one does not end
+                // the accepting.
+                listener.BeginAcceptTcpClient(new AsyncCallback(Handle_RTSP), listener);
                 Thread tmpThread = new Thread(new ParameterizedThreadStart(Nested_Handle_RTSP));
                 tmpThread.IsBackground = true;
+                //Adding the new thread to the dictionary, before it can run and remove itself.
+                lock (m_nestedTcpClients)
+                {
+                    m_nestedTcpClients.Add(tmpThread.ManagedThreadId, s_client);
+                }
                 tmpThread.Start(s_client);
-                //Adding the new thread to the dictionary.
-                m_nestedTcpClients.Add(tmpThread.ManagedThreadId, s_client);
-                listener.BeginAcceptTcpClient(new AsyncCallback(Handle_RTSP), listener);
             }
             catch (ObjectDisposedException)
             {
@@ -328,11 +347,11 @@ public sealed class AirPlayServer : IDisposable
                 keepReading = false;
             }
         }
-        if (client.Connected)
+        client.Close();
+        lock (m_nestedTcpClients)
         {
-            client.Close();
+            m_nestedTcpClients.Remove(Thread.CurrentThread.ManagedThreadId);
         }
-        m_nestedTcpClients.Remove(Thread.CurrentThread.ManagedThreadId);
     }
 
     private bool Read_RTSP_Request(TcpClient client, NetworkStream netstream)
@@ -346,7 +365,7 @@ public sealed class AirPlayServer : IDisposable
                 StringBuilder IncomingASCIIData = new StringBuilder();
                 int nbytes = 0;
                 var localServer = client.Client.LocalEndPoint.ToString();
-                var cncPort = localServer.Split(':')[1];
+                var cncPort = localServer.Substring(localServer.LastIndexOf(':') + 1);
                 try
                 {
                     nbytes = netstream.Read(bytes, 0, bytes.Length);
@@ -383,8 +402,11 @@ public sealed class AirPlayServer : IDisposable
                                     }
                                     alreadyRead += nbytes;
                                     restBytes -= nbytes;
-                                    IncomingASCIIData.Append(Encoding.ASCII.GetString(bytes, 0, nbytes));
-                                    lcache.AddRange(bytes.Take(nbytes));
+                                    if (lcache.Count < MaxCachedLength)
+                                    {
+                                        IncomingASCIIData.Append(Encoding.ASCII.GetString(bytes, 0, nbytes));
+                                        lcache.AddRange(bytes.Take(nbytes));
+                                    }
                                 }
                                 catch (Exception)
                                 {

@@ -37,10 +37,10 @@ internal sealed class TaskbarPositioner
         IntPtr rectPtr = Marshal.AllocHGlobal(Marshal.SizeOf(Rect));
         uResult = NativeMethods.SystemParametersInfo(SPI_GETWORKAREA, 0, rectPtr, 0);
         Rect = (NativeMethods.NativeRect)Marshal.PtrToStructure(rectPtr, Rect.GetType());
+        Marshal.FreeHGlobal(rectPtr);
 
         if (uResult == 1)
         {
-            Marshal.FreeHGlobal(rectPtr);
             return new Rectangle(Rect.Left, Rect.Top, Rect.Right - Rect.Left, Rect.Bottom - Rect.Top);
         }
         else

@@ -203,3 +203,15 @@ public class NetworkHelperTests
         Assert.StartsWith("RTSP/1.0 503 Service Unavailable\r\n", System.Text.Encoding.ASCII.GetString(refused.ToArray()));
     }
 }
+
+public class AirPlayServerTests
+{
+    [Fact]
+    public void WithoutAnAdapterTheServerIsStillMade()
+    {
+        // App hands no adapter when none was connected at start, and StopListeners then ends it.
+        AirPlayServer server = new AirPlayServer(7000 - 83, null, null, null, null);
+
+        server.StopListeners();
+    }
+}
