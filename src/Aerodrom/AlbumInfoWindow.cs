@@ -99,6 +99,7 @@ namespace Aerodrom
 				// hidden.
 				closeButton.Visibility = Visibility.Hidden;
 			}
+			registryKey.Close();
 		}
 
 		public void ShowAlbum(Track art)
@@ -192,6 +193,7 @@ namespace Aerodrom
 		public void StopFlipAndHide()
 		{
 			flipTimer.Stop();
+			hideCursorTimer.Stop();
 			// Hide runs through the window's dispatcher, so Escape and other callers share this
 			// path.
 			App.GetAlbumInfoWindow().Dispatcher.Invoke(new Action(HideWindow));
@@ -200,6 +202,7 @@ namespace Aerodrom
 		private void CloseButton_Click(object sender, RoutedEventArgs e)
 		{
 			flipTimer.Stop();
+			hideCursorTimer.Stop();
 			Hide();
 		}
 
@@ -264,6 +267,12 @@ namespace Aerodrom
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
+			// In windowed mode (RunWindowed) the constructor made the window resizable, and it
+			// stays as it is.
+			if (base.ResizeMode != ResizeMode.NoResize)
+			{
+				return;
+			}
 			base.WindowState = WindowState.Maximized;
 			WindowStyle = WindowStyle.None;
 			IntPtr hWnd = new WindowInteropHelper(this).Handle;
@@ -275,6 +284,7 @@ namespace Aerodrom
 			// The close is cancelled and the window hidden, so this same instance can be shown
 			// again.
 			e.Cancel = true;
+			hideCursorTimer.Stop();
 			Hide();
 		}
 

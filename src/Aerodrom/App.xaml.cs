@@ -136,6 +136,7 @@ namespace Aerodrom
                 this.m_NetworkPortMirroring = Convert.ToInt32(nwport) - 83;
             }
             object nwAdapter = registryKey.GetValue("NetworkAdapter");
+            registryKey.Close();
             // A stored value equal to the localized "Default" string counts as unset, so the
             // adapter is picked automatically.
             if (nwAdapter != null && !nwAdapter.Equals(m_ResourceManager.GetString("Default")))
@@ -235,6 +236,7 @@ namespace Aerodrom
         {
             // Cleanup
             EndAirPlayService();
+            airTunesSession.StopListeners();
             session.EndApp();
         }
 
@@ -326,6 +328,8 @@ namespace Aerodrom
         {
             if (null != m_AirPlayMDNS)
                 m_AirPlayMDNS.Stop();
+            if (null != m_AirTunesMDNS)
+                m_AirTunesMDNS.Stop();
         }
 
         private void m_AirTunesMDNS_DidPublishService(NetService service)

@@ -90,6 +90,7 @@ namespace Aerodrom
             // This relies on App.OnStartup having created the key first; otherwise registryKey is
             // null here.
             object runWindowed = registryKey.GetValue("RunWindowed");
+            registryKey.Close();
             // A missing or false RunWindowed gives a fixed, borderless window without a taskbar
             // entry. Otherwise the window is resizable and bordered, and the close button is
             // hidden.
@@ -224,13 +225,16 @@ namespace Aerodrom
                 else if (string.IsNullOrEmpty(transitionType))
                 {
                     // An empty transition swaps the images instantly by opacity, with no
-                    // animation.
+                    // animation. The fades that a Dissolve photo left holding are removed first,
+                    // so the local values count.
                     Image visibleImage = m_Images[this.m_CurrentImageIndex];
+                    visibleImage.BeginAnimation(Image.OpacityProperty, null);
                     visibleImage.Opacity = 0.0;
 
                     this.m_CurrentImageIndex = (this.m_CurrentImageIndex + 1) % 2;
                     visibleImage = m_Images[this.m_CurrentImageIndex];
 
+                    visibleImage.BeginAnimation(Image.OpacityProperty, null);
                     visibleImage.Source = image;
                     visibleImage.Opacity = 1.0;
                     UpdateLayout();
@@ -279,12 +283,14 @@ namespace Aerodrom
         }
 
         /// <summary>
-        /// Stopping the timer keeps ticks from requesting images while the window is hidden.
+        /// Stopping the timers keeps ticks from requesting images, or hiding the cursor, while the
+        /// window is hidden.
         /// </summary>
         public void HideWindow()
         {
             this.m_MoveStoryboard.Stop();
             this.m_DissolveTimer.Stop();
+            this.m_ActivityTimer.Stop();
             this.Hide();
         }
         
@@ -343,7 +349,7 @@ namespace Aerodrom
         /// </summary>
         private void OnCloseClick(object sender, RoutedEventArgs e)
         {
-            Hide();
+            this.HideWindow();
         }
         
         /// <summary>
@@ -433,6 +439,10 @@ namespace Aerodrom
         /// </summary>
         private void OnWindowLoaded(object sender, RoutedEventArgs e)
         {
+            // In windowed mode (RunWindowed) the constructor made the window resizable, and it
+            // stays as it is.
+            if (this.ResizeMode != ResizeMode.NoResize)
+                return;
             this.WindowState = WindowState.Maximized;
             this.WindowStyle = WindowStyle.None;
             // The window handle exists only once the window is loaded, so WindowPlacer is called
@@ -448,7 +458,7 @@ namespace Aerodrom
         {
             // Closing is cancelled so the same instance stays reusable for later photos.
             e.Cancel = true;
-            this.Hide(); // just hide it
+            this.HideWindow(); // just hide it
         }
         #endregion
     }

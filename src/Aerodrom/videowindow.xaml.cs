@@ -46,6 +46,7 @@ namespace Aerodrom
             // Any value Convert.ToBoolean accepts works, such as a nonzero DWORD or the string
             // "True". A string it cannot parse throws FormatException.
             object value = registryKey.GetValue("RunWindowed");
+            registryKey.Close();
             if (value != null && Convert.ToBoolean(value))
             {
                 this.ResizeMode = ResizeMode.CanResizeWithGrip;
@@ -275,12 +276,14 @@ namespace Aerodrom
         }
 
         /// <summary>
-        /// Mouse.OverrideCursor applies to the whole application, so it is reset here. Otherwise
-        /// the None cursor set by the hide timer would stay after the window is hidden.
+        /// Mouse.OverrideCursor applies to the whole application, so it is reset here, and the hide
+        /// timer is stopped. Otherwise the None cursor set by the hide timer would stay after the
+        /// window is hidden.
         /// </summary>
         public void HideAndStop()
         {
             this.positionTimer.Stop();
+            this.hideControlsTimer.Stop();
             this.player.Stop(true);
             this.isPlaying = false;
             ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("playButtonTemplate");
@@ -605,6 +608,7 @@ namespace Aerodrom
             if (e.Key == Key.Escape)
             {
                 this.HideAndStop();
+                this.server.fb();
             }
         }
 
@@ -738,19 +742,25 @@ namespace Aerodrom
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // In windowed mode (RunWindowed) the constructor made the window resizable, and it
+            // stays as it is.
+            if (this.ResizeMode != ResizeMode.NoResize)
+            {
+                return;
+            }
             this.WindowState = WindowState.Maximized;
             this.WindowStyle = WindowStyle.None;
         }
 
         /// <summary>
-        /// Closing is always cancelled. The window is only hidden, so the same instance is reused
-        /// for later videos.
+        /// Closing is always cancelled. The video stops and the window is only hidden, so the same
+        /// instance is reused for later videos.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;
             this.server.fb();
-            base.Hide();
+            this.HideAndStop();
         }
 
         private DispatcherTimer positionTimer;

@@ -189,7 +189,7 @@ namespace Aerodrom.Views
             // Empty text removes the value instead of storing an empty name.
             if (string.IsNullOrEmpty(PublishNameTextBox.Text))
             {
-                configKey.DeleteValue("PublishName");
+                configKey.DeleteValue("PublishName", false);
                 return;
             }
 
@@ -226,9 +226,12 @@ namespace Aerodrom.Views
 
         private void onKeyDownPort(object sender, KeyEventArgs e)
         {
-            // The key is marked handled, so it never reaches the box, unless it is D0 to D9 with
-            // no Ctrl, Alt or Shift held. Keypad digits are rejected too.
+            // The key is marked handled, so it never reaches the box, unless it is Backspace,
+            // Delete, Tab, an arrow, or D0 to D9 with no Ctrl, Alt or Shift held. Keypad digits
+            // are rejected too.
             e.Handled =
+                 e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Tab &&
+                 (e.Key < Key.Left || e.Key > Key.Down) && (         // Editing keys pass
                  e.Key > Key.D9 ||                                   // Only digits of the main keyboard
                  e.Key < Key.D0 ||
                  Keyboard.IsKeyDown(Key.LeftCtrl) ||
@@ -236,7 +239,7 @@ namespace Aerodrom.Views
                  Keyboard.IsKeyDown(Key.LeftAlt) ||
                  Keyboard.IsKeyDown(Key.RightAlt) ||
                  Keyboard.IsKeyDown(Key.LeftShift) ||
-                 Keyboard.IsKeyDown(Key.RightShift);
+                 Keyboard.IsKeyDown(Key.RightShift));
             return;
         }
 
@@ -244,6 +247,8 @@ namespace Aerodrom.Views
         {
             // This is the same filter as onKeyDownPort. It is hooked to the second port's KeyDown.
             e.Handled =
+                 e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Tab &&
+                 (e.Key < Key.Left || e.Key > Key.Down) && (         // Editing keys pass
                  e.Key > Key.D9 ||                                   // Only digits of the main keyboard
                  e.Key < Key.D0 ||
                  Keyboard.IsKeyDown(Key.LeftCtrl) ||
@@ -251,7 +256,7 @@ namespace Aerodrom.Views
                  Keyboard.IsKeyDown(Key.LeftAlt) ||
                  Keyboard.IsKeyDown(Key.RightAlt) ||
                  Keyboard.IsKeyDown(Key.LeftShift) ||
-                 Keyboard.IsKeyDown(Key.RightShift);
+                 Keyboard.IsKeyDown(Key.RightShift));
             return;
         }
 
@@ -265,19 +270,28 @@ namespace Aerodrom.Views
                 NetworkPort1TextBox.Text = "65535";
             }
 
-            configKey.SetValue("NetworkPort1", NetworkPort1TextBox.Text);
+            // An emptied box removes the value, so App takes the default port that the box shows
+            // at the next opening; App cannot read an empty port.
+            if (string.IsNullOrEmpty(NetworkPort1TextBox.Text))
+                configKey.DeleteValue("NetworkPort1", false);
+            else
+                configKey.SetValue("NetworkPort1", NetworkPort1TextBox.Text);
             return;
         }
 
         private void onChangedVideoPort(object sender, TextChangedEventArgs e)
         {
             int port;
-            // This is the same clamp as the first port, e.g. typing 70000 stores "65535".
+            // This is the same clamp and removal as for the first port, e.g. typing 70000 stores
+            // "65535".
             if (int.TryParse(NetworkPort2TextBox.Text, out port) && port > 65535)
             {
                 NetworkPort2TextBox.Text = "65535";
             }
-            configKey.SetValue("NetworkPort2", NetworkPort2TextBox.Text);
+            if (string.IsNullOrEmpty(NetworkPort2TextBox.Text))
+                configKey.DeleteValue("NetworkPort2", false);
+            else
+                configKey.SetValue("NetworkPort2", NetworkPort2TextBox.Text);
             return;
         }
 
