@@ -20,6 +20,8 @@ using System.Xml.Linq;
 public sealed class StreamServer
 {
     private const string PlistType = "text/x-apple-plist+xml";
+    // A longer declared body ends the connection before anything is allocated for it.
+    private const int MaxBodyLength = 64 * 1024 * 1024;
 
     private TcpListener m_Listener_IPv4, m_Listener_IPv6;
     private bool m_ipv6;
@@ -174,7 +176,8 @@ public sealed class StreamServer
         }
         catch (Exception)
         {
-            // The device closed the connection, or sent something that is not HTTP.
+            // The device closed the connection, sent something that is not HTTP, or declared a
+            // body too long to hold.
         }
         lock (m_eventLock)
         {
@@ -358,6 +361,8 @@ public sealed class StreamServer
 
     private static byte[] ReadBody(Stream input, int length)
     {
+        if (length > MaxBodyLength)
+            throw new InvalidDataException("The body is longer than " + MaxBodyLength + " bytes.");
         byte[] body = new byte[length];
         int read = 0;
         while (read < length)
