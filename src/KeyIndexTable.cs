@@ -6,12 +6,12 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class KeyIndexTable
 {
-    private System.Collections.Generic.Dictionary<bool, int> boolIndexes = new System.Collections.Generic.Dictionary<bool, int>();
-    private System.Collections.Generic.Dictionary<long, int> longIndexes = new System.Collections.Generic.Dictionary<long, int>();
-    private System.Collections.Generic.Dictionary<float, int> floatIndexes = new System.Collections.Generic.Dictionary<float, int>();
-    private System.Collections.Generic.Dictionary<double, int> doubleIndexes = new System.Collections.Generic.Dictionary<double, int>();
-    private System.Collections.Generic.Dictionary<System.DateTime, int> dateTimeIndexes = new System.Collections.Generic.Dictionary<System.DateTime, int>();
-    private System.Collections.Generic.Dictionary<string, int> stringIndexes = new System.Collections.Generic.Dictionary<string, int>();
+    private Dictionary<bool, int> boolIndexes = new Dictionary<bool, int>();
+    private Dictionary<long, int> longIndexes = new Dictionary<long, int>();
+    private Dictionary<float, int> floatIndexes = new Dictionary<float, int>();
+    private Dictionary<double, int> doubleIndexes = new Dictionary<double, int>();
+    private Dictionary<DateTime, int> dateTimeIndexes = new Dictionary<DateTime, int>();
+    private Dictionary<string, int> stringIndexes = new Dictionary<string, int>();
 
     public bool ContainsBool(bool value)
     {
@@ -37,7 +37,7 @@ internal sealed class KeyIndexTable
     /// DateTime equality compares ticks only, so values with the same ticks but a different Kind
     /// share one entry.
     /// </summary>
-    public bool ContainsDateTime(System.DateTime value)
+    public bool ContainsDateTime(DateTime value)
     {
         return this.dateTimeIndexes.ContainsKey(value);
     }
@@ -71,7 +71,7 @@ internal sealed class KeyIndexTable
         return this.doubleIndexes[value];
     }
 
-    public int GetDateTimeIndex(System.DateTime value)
+    public int GetDateTimeIndex(DateTime value)
     {
         return this.dateTimeIndexes[value];
     }
@@ -113,7 +113,7 @@ internal sealed class KeyIndexTable
         this.stringIndexes[value] = index;
     }
 
-    public void SetDateTimeIndex(System.DateTime value, int index)
+    public void SetDateTimeIndex(DateTime value, int index)
     {
         this.dateTimeIndexes[value] = index;
     }

@@ -12,96 +12,87 @@ using System.Runtime.Serialization;
 /// </summary>
 internal sealed class MemberSerializationInfo
 {
-    private System.Type type;
+    private Type type;
     private bool hasDataContract;
-    private System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> fieldDataMembers;
-    private System.Collections.Generic.IList<System.Reflection.FieldInfo> fieldInfos;
-    private System.Collections.Generic.IList<System.Reflection.PropertyInfo> propertyInfos;
-    private System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> propertyDataMembers;
+    private IList<DataMemberAttribute> fieldDataMembers;
+    private IList<FieldInfo> fieldInfos;
+    private IList<PropertyInfo> propertyInfos;
+    private IList<DataMemberAttribute> propertyDataMembers;
 
-    public System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> GetFieldDataMembers()
+    public IList<DataMemberAttribute> GetFieldDataMembers()
     {
         return this.fieldDataMembers;
     }
 
-    private void SetFieldDataMembers(System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> value)
+    private void SetFieldDataMembers(IList<DataMemberAttribute> value)
     {
         this.fieldDataMembers = value;
     }
 
-    public System.Collections.Generic.IList<System.Reflection.FieldInfo> GetFieldInfos()
+    public IList<FieldInfo> GetFieldInfos()
     {
         return this.fieldInfos;
     }
 
-    private void SetFieldInfos(System.Collections.Generic.IList<System.Reflection.FieldInfo> value)
+    private void SetFieldInfos(IList<FieldInfo> value)
     {
         this.fieldInfos = value;
     }
 
-    public System.Collections.Generic.IList<System.Reflection.PropertyInfo> GetPropertyInfos()
+    public IList<PropertyInfo> GetPropertyInfos()
     {
         return this.propertyInfos;
     }
 
-    private void SetPropertyInfos(System.Collections.Generic.IList<System.Reflection.PropertyInfo> value)
+    private void SetPropertyInfos(IList<PropertyInfo> value)
     {
         this.propertyInfos = value;
     }
 
-    public System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> GetPropertyDataMembers()
+    public IList<DataMemberAttribute> GetPropertyDataMembers()
     {
         return this.propertyDataMembers;
     }
 
-    private void SetPropertyDataMembers(System.Collections.Generic.IList<System.Runtime.Serialization.DataMemberAttribute> value)
+    private void SetPropertyDataMembers(IList<DataMemberAttribute> value)
     {
         this.propertyDataMembers = value;
     }
 
-    public MemberSerializationInfo(System.Type type)
+    public MemberSerializationInfo(Type type)
     {
         if (type == null) {
-            throw new System.ArgumentNullException("type", "type cannot be null.");
+            throw new ArgumentNullException("type", "type cannot be null.");
         }
         this.type = type;
         // Only the type's own DataContractAttribute counts, since inherit is false. This flag must
         // be set before the two Initialize calls, which both read it.
-        this.hasDataContract = type.GetCustomAttributes(typeof(System.Runtime.Serialization.DataContractAttribute), false).Length > 0;
+        this.hasDataContract = type.GetCustomAttributes(typeof(DataContractAttribute), false).Length > 0;
         InitializeFields();
         InitializeProperties();
     }
 
     private void InitializeFields()
     {
-        this.SetFieldDataMembers(new System.Collections.Generic.List<System.Runtime.Serialization.DataMemberAttribute>());
-        this.SetFieldInfos(new System.Collections.Generic.List<System.Reflection.FieldInfo>());
+        this.SetFieldDataMembers(new List<DataMemberAttribute>());
+        this.SetFieldInfos(new List<FieldInfo>());
         // With a data contract, non-public fields are scanned too, but IsFieldIncluded later keeps
         // only those carrying DataMember. Without one, every public instance field is kept unless
         // it is filtered out below.
-        System.Reflection.FieldInfo[] fields = this.hasDataContract ? this.type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) : this.type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-        System.Collections.Generic.IEnumerable<System.Reflection.FieldInfo> source = fields;
-        System.Collections.Generic.IEnumerable<Pair<System.Reflection.FieldInfo, object[]>> withAttributes = source.Select(new Func<System.Reflection.FieldInfo, Pair<System.Reflection.FieldInfo, object[]>>(CreateFieldPair));
-        System.Collections.Generic.IEnumerable<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> withDataMember = withAttributes.Select(new Func<Pair<System.Reflection.FieldInfo, object[]>, MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>>(AttachFieldDataMember));
-        System.Collections.Generic.IEnumerable<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> serializable = withDataMember.Where(new Func<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, bool>(IsSerializableField));
-        System.Collections.Generic.IEnumerable<InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>> members = serializable.Select(new Func<MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>>(ToFieldMember));
-        foreach (InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute> member in members.Where(new Func<InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>, bool>(this.IsFieldIncluded))) {
-            System.Runtime.Serialization.DataMemberAttribute selected;
-            System.Runtime.Serialization.DataMemberAttribute created;
+        FieldInfo[] fields = this.hasDataContract ? this.type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) : this.type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+        IEnumerable<InfoMemberPair<FieldInfo, DataMemberAttribute>> members = fields.Select(CreateFieldPair).Select(AttachFieldDataMember).Where(IsSerializableField).Select(ToFieldMember);
+        foreach (InfoMemberPair<FieldInfo, DataMemberAttribute> member in members.Where(this.IsFieldIncluded)) {
+            DataMemberAttribute dataMember = member.GetMember();
             // This can only be null when the type has no data contract, because IsFieldIncluded
             // drops such members otherwise.
-            if (member.GetMember() == null) {
-                created = new System.Runtime.Serialization.DataMemberAttribute();
-                created.EmitDefaultValue = true;
-                created.IsRequired = false;
-                selected = created;
-            } else {
-                selected = member.GetMember();
+            if (dataMember == null) {
+                dataMember = new DataMemberAttribute();
+                dataMember.EmitDefaultValue = true;
+                dataMember.IsRequired = false;
             }
-            System.Runtime.Serialization.DataMemberAttribute dataMember = selected;
             // A null or empty Name falls back to the field's own name. The name is written into
             // the attribute instance held here.
-            dataMember.Name = !System.String.IsNullOrEmpty(dataMember.Name) ? dataMember.Name : member.GetInfo().Name;
+            dataMember.Name = !String.IsNullOrEmpty(dataMember.Name) ? dataMember.Name : member.GetInfo().Name;
             GetFieldDataMembers().Add(dataMember);
             GetFieldInfos().Add(member.GetInfo());
         }
@@ -109,65 +100,56 @@ internal sealed class MemberSerializationInfo
 
     private void InitializeProperties()
     {
-        this.SetPropertyInfos(new System.Collections.Generic.List<System.Reflection.PropertyInfo>());
-        SetPropertyDataMembers(new System.Collections.Generic.List<System.Runtime.Serialization.DataMemberAttribute>());
+        this.SetPropertyInfos(new List<PropertyInfo>());
+        SetPropertyDataMembers(new List<DataMemberAttribute>());
         // Same visibility rule as for fields: non-public properties are scanned only under a data
         // contract.
-        System.Reflection.PropertyInfo[] properties = hasDataContract ? type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) : type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-        System.Collections.Generic.IEnumerable<System.Reflection.PropertyInfo> source = properties;
-        System.Collections.Generic.IEnumerable<AttributePair<System.Reflection.PropertyInfo, object[]>> withAttributes = source.Select(new Func<System.Reflection.PropertyInfo, AttributePair<System.Reflection.PropertyInfo, object[]>>(CreatePropertyPair));
-        System.Collections.Generic.IEnumerable<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> withDataMember = withAttributes.Select(new Func<AttributePair<System.Reflection.PropertyInfo, object[]>, ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>>(AttachPropertyDataMember));
-        System.Collections.Generic.IEnumerable<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>> serializable = withDataMember.Where(new Func<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, bool>(IsSerializableProperty));
-        System.Collections.Generic.IEnumerable<InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>> members = serializable.Select(new Func<ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>, InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>>(ToPropertyMember));
-        foreach (InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute> member in members.Where(new Func<InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>, bool>(this.IsPropertyIncluded))) {
-            System.Runtime.Serialization.DataMemberAttribute selected;
-            System.Runtime.Serialization.DataMemberAttribute created;
+        PropertyInfo[] properties = hasDataContract ? type.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) : type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
+        IEnumerable<InfoMemberPair<PropertyInfo, DataMemberAttribute>> members = properties.Select(CreatePropertyPair).Select(AttachPropertyDataMember).Where(IsSerializableProperty).Select(ToPropertyMember);
+        foreach (InfoMemberPair<PropertyInfo, DataMemberAttribute> member in members.Where(this.IsPropertyIncluded)) {
+            DataMemberAttribute dataMember = member.GetMember();
             // Null only when the type has no data contract. The default then emits default values
             // and is not required.
-            if (member.GetMember() == null) {
-                created = new System.Runtime.Serialization.DataMemberAttribute();
-                created.EmitDefaultValue = true;
-                created.IsRequired = false;
-                selected = created;
-            } else {
-                selected = member.GetMember();
+            if (dataMember == null) {
+                dataMember = new DataMemberAttribute();
+                dataMember.EmitDefaultValue = true;
+                dataMember.IsRequired = false;
             }
-            System.Runtime.Serialization.DataMemberAttribute dataMember = selected;
             // A null or empty Name falls back to the property's own name.
-            dataMember.Name = !System.String.IsNullOrEmpty(dataMember.Name) ? dataMember.Name : member.GetInfo().Name;
+            dataMember.Name = !String.IsNullOrEmpty(dataMember.Name) ? dataMember.Name : member.GetInfo().Name;
             GetPropertyDataMembers().Add(dataMember);
             GetPropertyInfos().Add(member.GetInfo());
         }
     }
 
-    private static Pair<System.Reflection.FieldInfo, object[]> CreateFieldPair(System.Reflection.FieldInfo field)
+    private static Pair<FieldInfo, object[]> CreateFieldPair(FieldInfo field)
     {
-        return new Pair<System.Reflection.FieldInfo, object[]>(field, field.GetCustomAttributes(false));
+        return new Pair<FieldInfo, object[]>(field, field.GetCustomAttributes(false));
     }
 
-    private static MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> AttachFieldDataMember(Pair<System.Reflection.FieldInfo, object[]> pair)
+    private static MemberPair<Pair<FieldInfo, object[]>, DataMemberAttribute> AttachFieldDataMember(Pair<FieldInfo, object[]> pair)
     {
         // Only the first DataMemberAttribute is used. Attributes inherited by the member are not
         // looked at, since inherit is false.
-        return new MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>(pair, pair.GetSecond().OfType<System.Runtime.Serialization.DataMemberAttribute>().FirstOrDefault());
+        return new MemberPair<Pair<FieldInfo, object[]>, DataMemberAttribute>(pair, pair.GetSecond().OfType<DataMemberAttribute>().FirstOrDefault());
     }
 
-    private static bool IsSerializableField(MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    private static bool IsSerializableField(MemberPair<Pair<FieldInfo, object[]>, DataMemberAttribute> pair)
     {
         // const (literal) fields are never serialized, whatever attributes they carry.
         if (!pair.GetOuter().GetFirst().IsLiteral) {
-            return pair.GetOuter().GetSecond().OfType<System.Runtime.Serialization.IgnoreDataMemberAttribute>().Count() == 0;
+            return pair.GetOuter().GetSecond().OfType<IgnoreDataMemberAttribute>().Count() == 0;
         }
         return false;
     }
 
-    private static InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute> ToFieldMember(MemberPair<Pair<System.Reflection.FieldInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    private static InfoMemberPair<FieldInfo, DataMemberAttribute> ToFieldMember(MemberPair<Pair<FieldInfo, object[]>, DataMemberAttribute> pair)
     {
-        System.Reflection.FieldInfo field = pair.GetOuter().GetFirst();
-        return new InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute>(field, pair.GetMember());
+        FieldInfo field = pair.GetOuter().GetFirst();
+        return new InfoMemberPair<FieldInfo, DataMemberAttribute>(field, pair.GetMember());
     }
 
-    private bool IsFieldIncluded(InfoMemberPair<System.Reflection.FieldInfo, System.Runtime.Serialization.DataMemberAttribute> member)
+    private bool IsFieldIncluded(InfoMemberPair<FieldInfo, DataMemberAttribute> member)
     {
         if (this.hasDataContract) {
             return member.GetMember() != null;
@@ -175,35 +157,35 @@ internal sealed class MemberSerializationInfo
         return true;
     }
 
-    private static AttributePair<System.Reflection.PropertyInfo, object[]> CreatePropertyPair(System.Reflection.PropertyInfo property)
+    private static AttributePair<PropertyInfo, object[]> CreatePropertyPair(PropertyInfo property)
     {
-        return new AttributePair<System.Reflection.PropertyInfo, object[]>(property, property.GetCustomAttributes(false));
+        return new AttributePair<PropertyInfo, object[]>(property, property.GetCustomAttributes(false));
     }
 
-    private static ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> AttachPropertyDataMember(AttributePair<System.Reflection.PropertyInfo, object[]> pair)
+    private static ChainedPair<AttributePair<PropertyInfo, object[]>, DataMemberAttribute> AttachPropertyDataMember(AttributePair<PropertyInfo, object[]> pair)
     {
-        return new ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute>(pair, pair.GetAttribute().OfType<System.Runtime.Serialization.DataMemberAttribute>().FirstOrDefault());
+        return new ChainedPair<AttributePair<PropertyInfo, object[]>, DataMemberAttribute>(pair, pair.GetAttribute().OfType<DataMemberAttribute>().FirstOrDefault());
     }
 
-    private static bool IsSerializableProperty(ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    private static bool IsSerializableProperty(ChainedPair<AttributePair<PropertyInfo, object[]>, DataMemberAttribute> pair)
     {
         // A property needs both a getter and a setter. Get-only or set-only properties are skipped
         // even when marked DataMember.
         if (pair.GetOuterLink().GetParameter().CanRead) {
             if (pair.GetOuterLink().GetParameter().CanWrite) {
-                return pair.GetOuterLink().GetAttribute().OfType<System.Runtime.Serialization.IgnoreDataMemberAttribute>().Count() == 0;
+                return pair.GetOuterLink().GetAttribute().OfType<IgnoreDataMemberAttribute>().Count() == 0;
             }
         }
         return false;
     }
 
-    private static InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute> ToPropertyMember(ChainedPair<AttributePair<System.Reflection.PropertyInfo, object[]>, System.Runtime.Serialization.DataMemberAttribute> pair)
+    private static InfoMemberPair<PropertyInfo, DataMemberAttribute> ToPropertyMember(ChainedPair<AttributePair<PropertyInfo, object[]>, DataMemberAttribute> pair)
     {
-        System.Reflection.PropertyInfo property = pair.GetOuterLink().GetParameter();
-        return new InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute>(property, pair.GetInnerMember());
+        PropertyInfo property = pair.GetOuterLink().GetParameter();
+        return new InfoMemberPair<PropertyInfo, DataMemberAttribute>(property, pair.GetInnerMember());
     }
 
-    private bool IsPropertyIncluded(InfoMemberPair<System.Reflection.PropertyInfo, System.Runtime.Serialization.DataMemberAttribute> member)
+    private bool IsPropertyIncluded(InfoMemberPair<PropertyInfo, DataMemberAttribute> member)
     {
         if (this.hasDataContract) {
             return member.GetMember() != null;
