@@ -41,7 +41,7 @@ sealed class TagParser
         }
         // This check runs after the catch. Any response with an asul item, even a partial one, has
         // its Artist replaced here.
-        if (aMetadata.IsLoaded == true)
+        if (aMetadata.IsInternetRadio)
         {
             aMetadata.Artist = "Internetradio";
         }
@@ -79,7 +79,7 @@ sealed class TagParser
                 case "mper":
                     // Fixed-width reads take 8, 2, 4 or 1 bytes no matter what the declared length
                     // says.
-                    aMetadata.LastModified = GetInt64(data, pos + 12);
+                    aMetadata.PersistentId = GetInt64(data, pos + 12);
                     break;
                 case "asal":
                     aMetadata.Album = GetString(data, pos + 12, len);
@@ -88,13 +88,13 @@ sealed class TagParser
                     aMetadata.Artist = GetString(data, pos + 12, len);
                     break;
                 case "asgn":
-                    aMetadata.Comment = GetString(data, pos + 12, len);
+                    aMetadata.Genre = GetString(data, pos + 12, len);
                     break;
                 case "minm":
                     aMetadata.Title = GetString(data, pos + 12, len);
                     break;
                 case "ascp":
-                    aMetadata.Genre = GetString(data, pos + 12, len);
+                    aMetadata.Composer = GetString(data, pos + 12, len);
                     break;
                 case "ascm":
                     GetString(data, pos + 12, len);
@@ -109,29 +109,29 @@ sealed class TagParser
                     GetInt16(data, pos + 12);
                     break;
                 case "astn":
-                    aMetadata.Rating = GetInt16(data, pos + 12);
+                    aMetadata.TrackNumber = GetInt16(data, pos + 12);
                     break;
                 case "asdt":
-                    aMetadata.FilePath = GetString(data, pos + 12, len);
+                    aMetadata.Description = GetString(data, pos + 12, len);
                     break;
                 case "asul":
-                    aMetadata.IsLoaded = true;
+                    aMetadata.IsInternetRadio = true;
                     this.GetString(data, pos + 12, len);
                     break;
                 case "astc":
-                    aMetadata.TrackNumber = GetInt16(data, pos + 12);
+                    aMetadata.TrackCount = GetInt16(data, pos + 12);
                     break;
                 case "asdn":
-                    aMetadata.Year = GetInt16(data, pos + 12);
+                    aMetadata.DiscNumber = GetInt16(data, pos + 12);
                     break;
                 case "asdc":
-                    aMetadata.Flags = GetInt16(data, pos + 12);
+                    aMetadata.DiscCount = GetInt16(data, pos + 12);
                     break;
                 case "asdk":
-                    aMetadata.Channels = GetByte(data, pos + 12);
+                    aMetadata.DataKind = GetByte(data, pos + 12);
                     break;
                 case "astm":
-                    aMetadata.Index = GetInt32(data, pos + 12);
+                    aMetadata.Duration = GetInt32(data, pos + 12);
                     break;
             }
         }

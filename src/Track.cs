@@ -7,21 +7,24 @@ public sealed class Track
 {
     public String Artist;
     public String Album;
-    public String Comment;
-    public String Title;
     public String Genre;
-    public String FilePath;
-    public long LastModified;
-    public short Rating;
+    public String Title;
+    public String Composer;
+    public String Description;
+    public long PersistentId;
     public short TrackNumber;
-    public short Year;
-    public short Flags;
-    public byte Channels;
-    public int Index;
+    public short TrackCount;
+    public short DiscNumber;
+    public short DiscCount;
+    public byte DataKind;
+    /// <summary>
+    /// The track's length in milliseconds.
+    /// </summary>
+    public int Duration;
     /// <summary>
     /// True when the response carried an asul item, which marks an internet radio stream.
     /// </summary>
-    public bool IsLoaded;
+    public bool IsInternetRadio;
     /// <summary>
     /// The cover picture's bytes, or null when the track has none.
     /// </summary>
@@ -34,18 +37,18 @@ public sealed class Track
     {
         Artist = null;
         Album = null;
-        Comment = null;
-        Title = null;
         Genre = null;
-        FilePath = null;
-        LastModified = 0;
-        Rating = 0;
+        Title = null;
+        Composer = null;
+        Description = null;
+        PersistentId = 0;
         TrackNumber = 0;
-        Year = 0;
-        Flags = 0;
-        Channels = 0;
-        Index = 0;
-        IsLoaded = false;
+        TrackCount = 0;
+        DiscNumber = 0;
+        DiscCount = 0;
+        DataKind = 0;
+        Duration = 0;
+        IsInternetRadio = false;
         Cover = null;
     }
 }

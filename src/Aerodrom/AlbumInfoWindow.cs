@@ -427,7 +427,7 @@ namespace Aerodrom
 			{
 				owner.albumTitleText.Text = request.Album;
 				owner.artistNameText.Text = string.IsNullOrEmpty(request.Artist) ? LocalizedStrings.UnknownArtist() : request.Artist;
-				owner.trackCountText.Text = string.IsNullOrEmpty(request.Title) ? LocalizedStrings.UnknownTitle() : request.TrackNumber + ". " + request.Title;
+				owner.trackCountText.Text = string.IsNullOrEmpty(request.Title) ? LocalizedStrings.UnknownTitle() : request.TrackCount + ". " + request.Title;
 			}
 		}
 
