@@ -23,13 +23,13 @@ sealed class TagParser
     /// <param name="aMetadata">The resulting transformation result.</param>
     public void Parse(byte[] data, Track aMetadata)
     {
-        System.Text.ASCIIEncoding encoding;
+        ASCIIEncoding encoding;
         try
         {
             // Reset runs first so fields missing from this response do not keep values from an
             // earlier parse.
             aMetadata.Reset();
-            encoding = new System.Text.ASCIIEncoding();
+            encoding = new ASCIIEncoding();
             String Hello = encoding.GetString(data, 0, 4);
             // Short or malformed input throws inside this block. The error is shown in a message
             // box and not rethrown, so aMetadata may be only partly filled.
@@ -37,7 +37,7 @@ sealed class TagParser
         }
         catch (Exception exc)
         {
-            System.Windows.MessageBox.Show(exc.Message, "Parse Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(exc.Message, "Parse Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         // This check runs after the catch. Any response with an asul item, even a partial one, has
         // its Artist replaced here.
@@ -54,7 +54,7 @@ sealed class TagParser
     private void DecodeMLIT(byte[] data, Track aMetadata)
     {
         string buffer;
-        System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+        ASCIIEncoding encoding = new ASCIIEncoding();
         // Layout: the container length is big-endian at bytes 4–7 and items start at byte 8. pos
         // is relative to byte 8. Example: the first item has its tag at 8–11, length at 12–15 and
         // value from 16. With len 5 the next tag is at 21.
@@ -178,14 +178,7 @@ sealed class TagParser
     }
     private string GetIP(byte[] data, int pos)
     {
-         object[] arg;
-         return String.Format("{0}.{1}.{2}.{3}", arg = new object[]
-        {
-            data[pos],
-            data[pos + 1],
-            data[pos + 2],
-            data[pos + 3]
-        });
+        return String.Format("{0}.{1}.{2}.{3}", data[pos], data[pos + 1], data[pos + 2], data[pos + 3]);
     }
 
     private string GetString(byte[] data, int pos, int len)
@@ -236,7 +229,7 @@ sealed class TagParser
         {
             // On a decompression error, the bytes read so far are still returned. totalcount
             // counts only bytes already written.
-            System.Windows.MessageBox.Show(exception.Message, "GZIP Parse Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(exception.Message, "GZIP Parse Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
         }
         byte[] DMAP = new byte[totalcount];
