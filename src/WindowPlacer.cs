@@ -4,7 +4,7 @@ using System.Windows;
 
 public sealed class WindowPlacer
 {
-    private static IntPtr Handle = IntPtr.Zero;
+    private static IntPtr HWND_TOP = IntPtr.Zero;
 
     public static int GetScreenHeight()
     {
@@ -19,9 +19,7 @@ public sealed class WindowPlacer
     public static void PlaceWindow(IntPtr nextWindow)
     {
         const uint SWP_SHOWWINDOW = 0x0040;
-        IntPtr n_nextWindow;
-        n_nextWindow = nextWindow;
-        NativeMethods.SetWindowPos(n_nextWindow, Handle, 0, 0, GetScreenWidth(), GetScreenHeight(), SWP_SHOWWINDOW);
+        NativeMethods.SetWindowPos(nextWindow, HWND_TOP, 0, 0, GetScreenWidth(), GetScreenHeight(), SWP_SHOWWINDOW);
     }
 }
 
@@ -29,34 +27,34 @@ public sealed class WindowPlacer
 [StructLayout(LayoutKind.Sequential)]
 public sealed class FrameHeader
 {
-    public short Planes;
-    public short BitsPerPixel;
-    public int Width;
-    public int DataSize;
-    public short RowBytes;
-    public short Height;
-    public short Reserved;
+    public short FormatTag;
+    public short Channels;
+    public int SamplesPerSec;
+    public int AvgBytesPerSec;
+    public short BlockAlign;
+    public short BitsPerSample;
+    public short Size;
 
     public FrameHeader()
     {
-        Planes = 0;
-        BitsPerPixel = 0;
-        Width = 0;
-        DataSize = 0;
-        RowBytes = 0;
-        Height = 0;
-        Reserved = 0;
+        FormatTag = 0;
+        Channels = 0;
+        SamplesPerSec = 0;
+        AvgBytesPerSec = 0;
+        BlockAlign = 0;
+        BitsPerSample = 0;
+        Size = 0;
     }
 
     public FrameHeader(int thisSamplesPerSec, int thisBitsPerSample, int thisChannels)
     {
-        Planes = (short)1; // Uncompressed
-        BitsPerPixel = (short)thisChannels;
-        Width = thisSamplesPerSec;
-        Height = (short)thisBitsPerSample;
-        Reserved = 0;
-        RowBytes = (short)(thisChannels * (thisBitsPerSample / 8));
-        DataSize = thisSamplesPerSec * RowBytes;
+        FormatTag = 1; // Uncompressed
+        Channels = (short)thisChannels;
+        SamplesPerSec = thisSamplesPerSec;
+        BitsPerSample = (short)thisBitsPerSample;
+        Size = 0;
+        BlockAlign = (short)(thisChannels * (thisBitsPerSample / 8));
+        AvgBytesPerSec = thisSamplesPerSec * BlockAlign;
     }
 }
 
