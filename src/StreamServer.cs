@@ -95,22 +95,22 @@ public sealed class StreamServer
     }
 
     // VideoWindow's events: the player loaded, stopped or ended, started or resumed, paused.
-    public void fa()
+    public void VideoLoading()
     {
         SendEvent("loading");
     }
 
-    public void fb()
+    public void VideoStopped()
     {
         SendEvent("stopped");
     }
 
-    public void fc()
+    public void VideoPlaying()
     {
         SendEvent("playing");
     }
 
-    public void fd()
+    public void VideoPaused()
     {
         SendEvent("paused");
     }

@@ -451,7 +451,7 @@ namespace Aerodrom
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             this.HideAndStop();
-            this.server.fb();
+            this.server.VideoStopped();
         }
 
         private void PlayPauseButton_Click(object sender, RoutedEventArgs e)
@@ -462,7 +462,7 @@ namespace Aerodrom
                 ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("playButtonTemplate");
                 this.playPauseButton.Template = controlTemplate;
                 this.isPlaying = false;
-                this.server.fd();
+                this.server.VideoPaused();
                 return;
             }
             this.player.Play();
@@ -472,7 +472,7 @@ namespace Aerodrom
             // Re-arms bufferingPending, so mid-range buffer reports after resuming are handled
             // again.
             this.bufferingPending = true;
-            this.server.fc();
+            this.server.VideoPlaying();
         }
 
         private void PositionSlider_DragStarted(object sender, DragStartedEventArgs e)
@@ -574,7 +574,7 @@ namespace Aerodrom
                 label.Content = "-" + this.FormatTime(duration - this.player.Position);
             }
             this.positionTimer.Start();
-            this.server.fc();
+            this.server.VideoPlaying();
         }
 
         private void Player_End()
@@ -586,13 +586,13 @@ namespace Aerodrom
                 ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("playButtonTemplate");
                 this.playPauseButton.Template = controlTemplate;
             }), new object[0]);
-            this.server.fb();
+            this.server.VideoStopped();
             this.startPosition = 0.0;
         }
 
         private void Player_Failed(int code, string message)
         {
-            this.server.fb();
+            this.server.VideoStopped();
             this.errorLabel.Content = string.Format(this.resources.GetString("VideoError"), "\n" + this.mediaPath + "\n" + this.player.lastError);
             this.errorPanel.Visibility = Visibility.Visible;
             this.UpdateLayout();
@@ -600,7 +600,7 @@ namespace Aerodrom
 
         private void Player_Loaded()
         {
-            this.server.fa();
+            this.server.VideoLoading();
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
@@ -608,7 +608,7 @@ namespace Aerodrom
             if (e.Key == Key.Escape)
             {
                 this.HideAndStop();
-                this.server.fb();
+                this.server.VideoStopped();
             }
         }
 
@@ -759,7 +759,7 @@ namespace Aerodrom
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;
-            this.server.fb();
+            this.server.VideoStopped();
             this.HideAndStop();
         }
 

@@ -67,10 +67,10 @@ public class StreamServerTests : IDisposable
         Send(stream, "POST /reverse HTTP/1.1\r\nUpgrade: PTTH/1.0\r\nConnection: Upgrade\r\n", new byte[0]);
         string upgrade = Receive(stream);
 
-        m_server.fa();
-        m_server.fb();
-        m_server.fc();
-        m_server.fd();
+        m_server.VideoLoading();
+        m_server.VideoStopped();
+        m_server.VideoPlaying();
+        m_server.VideoPaused();
 
         Assert.StartsWith("HTTP/1.1 101 Switching Protocols\r\n", upgrade);
         Assert.Contains("Upgrade: PTTH/1.0\r\n", upgrade);
