@@ -18,15 +18,14 @@ namespace Aerodrom
 {
     public sealed partial class VideoWindow : Window
     {
-        public VideoWindow(object _window)
+        public VideoWindow(StreamServer server)
         {
             // The constructor requires this key to exist under HKCU, because the RunWindowed read
             // below uses it directly.
             RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\funkyf@ctory Development\\Aerodrom\\", true);
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             this.resources = new ResourceManager("Aerodrom.Properties.Resources", executingAssembly);
-            // The argument must be a StreamServer, otherwise the cast throws InvalidCastException.
-            this.server = (StreamServer)_window;
+            this.server = server;
             this.player = new FFmpegControl();
             this.player.startEvent += new VideoStartEventHandler(this.Player_Start);
             this.player.endEvent += new VideoEndEventHandler(this.Player_End);
@@ -183,8 +182,7 @@ namespace Aerodrom
             // Keeps the player above other windows while a video runs.
             base.Topmost = true;
             this.statusOverlay.Visibility = Visibility.Visible;
-            ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("pauseButtonTemplate");
-            this.playPauseButton.Template = controlTemplate;
+            this.playPauseButton.Template = (ControlTemplate)base.FindResource("pauseButtonTemplate");
             this.positionTimer.Start();
             this.startPosition = position;
             this.elapsedLabel.Visibility = Visibility.Hidden;
@@ -258,7 +256,7 @@ namespace Aerodrom
         public void SetRotation(int angle)
         {
             this.rotation = angle;
-            this.rotateTransform.Angle = (double)angle;
+            this.rotateTransform.Angle = angle;
             this.UpdateLayout();
         }
 
@@ -286,8 +284,7 @@ namespace Aerodrom
             this.hideControlsTimer.Stop();
             this.player.Stop(true);
             this.isPlaying = false;
-            ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("playButtonTemplate");
-            this.playPauseButton.Template = controlTemplate;
+            this.playPauseButton.Template = (ControlTemplate)base.FindResource("playButtonTemplate");
             base.Hide();
             Mouse.OverrideCursor = Cursors.Arrow;
         }
@@ -309,24 +306,21 @@ namespace Aerodrom
         public void HandleCommand(string command, double value)
         {
             this.ShowControls();
-            string text = command;
-            if (text != null)
+            if (command != null)
             {
-                if (text == "pause")
+                if (command == "pause")
                 {
                     this.isPlaying = false;
-                    ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("playButtonTemplate");
-                    this.playPauseButton.Template = controlTemplate;
+                    this.playPauseButton.Template = (ControlTemplate)base.FindResource("playButtonTemplate");
                     this.player.Pause();
                     return;
                 }
-                if (text == "play")
+                if (command == "play")
                 {
                     if (!string.IsNullOrEmpty(this.mediaPath))
                     {
                         this.isPlaying = true;
-                        ControlTemplate controlTemplate2 = (ControlTemplate)base.FindResource("pauseButtonTemplate");
-                        this.playPauseButton.Template = controlTemplate2;
+                        this.playPauseButton.Template = (ControlTemplate)base.FindResource("pauseButtonTemplate");
                         if (!base.IsVisible)
                         {
                             this.ShowWindow();
@@ -335,7 +329,7 @@ namespace Aerodrom
                         return;
                     }
                 }
-                else if (text == "scrub")
+                else if (command == "scrub")
                 {
                     if (!string.IsNullOrEmpty(this.mediaPath))
                     {
@@ -348,7 +342,7 @@ namespace Aerodrom
                         return;
                     }
                 }
-                else if (text == "stop")
+                else if (command == "stop")
                 {
                     if (!string.IsNullOrEmpty(this.mediaPath))
                     {
@@ -402,15 +396,10 @@ namespace Aerodrom
         {
             if (!this.isDragging)
             {
-                Slider slider = this.positionSlider;
-                TimeSpan position = this.player.Position;
-                slider.Value = position.TotalSeconds;
-                TimeSpan position2 = this.player.Position;
-                TimeSpan t = new TimeSpan(position2.Ticks);
+                this.positionSlider.Value = this.player.Position.TotalSeconds;
+                TimeSpan t = this.player.Position;
                 this.elapsedLabel.Content = this.FormatTime(t);
-                Label label = this.remainingLabel;
-                TimeSpan duration = this.player.Duration;
-                label.Content = "-" + this.FormatTime(duration - t);
+                this.remainingLabel.Content = "-" + this.FormatTime(this.player.Duration - t);
             }
         }
 
@@ -430,11 +419,11 @@ namespace Aerodrom
                 TimeSpan timeSpan = TimeSpan.FromMilliseconds(500.0);
                 DoubleAnimation doubleAnimation = new DoubleAnimation();
                 DoubleAnimation doubleAnimation2 = new DoubleAnimation();
-                doubleAnimation.From = new double?(1.0);
-                doubleAnimation.To = new double?(0.0);
+                doubleAnimation.From = 1.0;
+                doubleAnimation.To = 0.0;
                 doubleAnimation.Duration = new Duration(timeSpan);
-                doubleAnimation2.From = new double?(1.0);
-                doubleAnimation2.To = new double?(0.0);
+                doubleAnimation2.From = 1.0;
+                doubleAnimation2.To = 0.0;
                 doubleAnimation2.Duration = new Duration(timeSpan);
                 Storyboard.SetTargetName(doubleAnimation2, this.closeButton.Name);
                 Storyboard.SetTargetProperty(doubleAnimation2, new PropertyPath(UIElement.OpacityProperty));
@@ -459,15 +448,13 @@ namespace Aerodrom
             if (this.isPlaying)
             {
                 this.player.Pause();
-                ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("playButtonTemplate");
-                this.playPauseButton.Template = controlTemplate;
+                this.playPauseButton.Template = (ControlTemplate)base.FindResource("playButtonTemplate");
                 this.isPlaying = false;
                 this.server.VideoPaused();
                 return;
             }
             this.player.Play();
-            ControlTemplate controlTemplate2 = (ControlTemplate)base.FindResource("pauseButtonTemplate");
-            this.playPauseButton.Template = controlTemplate2;
+            this.playPauseButton.Template = (ControlTemplate)base.FindResource("pauseButtonTemplate");
             this.isPlaying = true;
             // Re-arms bufferingPending, so mid-range buffer reports after resuming are handled
             // again.
@@ -505,7 +492,7 @@ namespace Aerodrom
         private void Player_Buffer(int percent, bool searching)
         {
             VideoWindow.VolumeRequest request = new VideoWindow.VolumeRequest();
-            request.volumePercent = percent;
+            request.bufferPercent = percent;
             request.owner = this;
             if (!this.isPlaying)
             {
@@ -532,7 +519,7 @@ namespace Aerodrom
             }
             // The reveal at 90% is the only place the player is made visible; StartVideo keeps it
             // hidden until then.
-            if (request.volumePercent >= 90)
+            if (request.bufferPercent >= 90)
             {
                 App.GetVideoWindow().Dispatcher.Invoke(new Action(delegate
                 {
@@ -543,15 +530,15 @@ namespace Aerodrom
                 this.bufferingPending = false;
                 return;
             }
-            if (request.volumePercent < 10)
+            if (request.bufferPercent < 10)
             {
-                App.GetVideoWindow().Dispatcher.Invoke(new Action(request.aba), new object[0]);
+                App.GetVideoWindow().Dispatcher.Invoke(new Action(request.ShowBuffering), new object[0]);
                 this.bufferingPending = true;
                 return;
             }
             if (this.bufferingPending)
             {
-                App.GetVideoWindow().Dispatcher.Invoke(new Action(request.abb), new object[0]);
+                App.GetVideoWindow().Dispatcher.Invoke(new Action(request.ShowBufferingPercent), new object[0]);
             }
         }
 
@@ -567,11 +554,8 @@ namespace Aerodrom
                 this.positionSlider.LargeChange = Math.Min(10.0, this.player.Duration.TotalSeconds / 10.0);
                 this.elapsedLabel.Visibility = Visibility.Visible;
                 this.remainingLabel.Visibility = Visibility.Visible;
-                TimeSpan position = this.player.Position;
-                this.elapsedLabel.Content = this.FormatTime(position);
-                Label label = this.remainingLabel;
-                TimeSpan duration = this.player.Duration;
-                label.Content = "-" + this.FormatTime(duration - this.player.Position);
+                this.elapsedLabel.Content = this.FormatTime(this.player.Position);
+                this.remainingLabel.Content = "-" + this.FormatTime(this.player.Duration - this.player.Position);
             }
             this.positionTimer.Start();
             this.server.VideoPlaying();
@@ -583,8 +567,7 @@ namespace Aerodrom
             this.player.Stop(true);
             App.GetVideoWindow().Dispatcher.Invoke(new Action(delegate
             {
-                ControlTemplate controlTemplate = (ControlTemplate)base.FindResource("playButtonTemplate");
-                this.playPauseButton.Template = controlTemplate;
+                this.playPauseButton.Template = (ControlTemplate)base.FindResource("playButtonTemplate");
             }), new object[0]);
             this.server.VideoStopped();
             this.startPosition = 0.0;
@@ -632,11 +615,11 @@ namespace Aerodrom
                 TimeSpan timeSpan = TimeSpan.FromMilliseconds(100.0);
                 DoubleAnimation doubleAnimation = new DoubleAnimation();
                 DoubleAnimation doubleAnimation2 = new DoubleAnimation();
-                doubleAnimation.From = new double?(0.0);
-                doubleAnimation.To = new double?(1.0);
+                doubleAnimation.From = 0.0;
+                doubleAnimation.To = 1.0;
                 doubleAnimation.Duration = new Duration(timeSpan);
-                doubleAnimation2.From = new double?(0.0);
-                doubleAnimation2.To = new double?(1.0);
+                doubleAnimation2.From = 0.0;
+                doubleAnimation2.To = 1.0;
                 doubleAnimation2.Duration = new Duration(timeSpan);
                 Storyboard.SetTargetName(doubleAnimation2, this.closeButton.Name);
                 Storyboard.SetTargetProperty(doubleAnimation2, new PropertyPath(UIElement.OpacityProperty));
@@ -669,18 +652,18 @@ namespace Aerodrom
 
         /// <summary>
         /// Sizes the container to fit the window while keeping the image's aspect ratio. Integer
-        /// division num / num2 &gt; 0 means width &gt;= height. Each branch first fills one window
-        /// dimension, then clamps to the other if it overflows. Sizes are truncated to whole
-        /// pixels. Example: a 1080x1920 image in a 1600x900 window gives height 900, ratio 1920/900
+        /// division imageWidth / imageHeight &gt; 0 means width &gt;= height. Each branch first
+        /// fills one window dimension, then clamps to the other if it overflows. Sizes are
+        /// truncated to whole pixels. Example: a 1080x1920 image in a 1600x900 window gives height 900, ratio 1920/900
         /// = 2.133, width 1080/2.133 = 506.
         /// </summary>
         private void ResizeVideo()
         {
-            int num = (int)this.videoImage.Width;
-            int num2 = (int)this.videoImage.Height;
+            int imageWidth = (int)this.videoImage.Width;
+            int imageHeight = (int)this.videoImage.Height;
             // A zero width or height skips resizing, which also keeps the divisions below from
             // dividing by zero.
-            if (num != 0 && num2 != 0)
+            if (imageWidth != 0 && imageHeight != 0)
             {
                 // At 90 or 270 degrees the image is turned on its side, so its width is fitted
                 // against the window height and its height against the window width. Example:
@@ -688,53 +671,45 @@ namespace Aerodrom
                 // 1080/(1920/900) = 506.
                 if (this.rotateTransform.Angle == 90.0 || this.rotateTransform.Angle == 270.0)
                 {
-                    if (num / num2 > 0)
+                    if (imageWidth / imageHeight > 0)
                     {
                         this.videoContainer.Width = base.ActualHeight;
-                        double num3 = (double)num / (double)base.ActualHeight;
-                        this.videoContainer.Height = (double)((int)((double)num2 / num3));
+                        this.videoContainer.Height = (int)(imageHeight / (imageWidth / base.ActualHeight));
                         if (this.videoContainer.Height > base.ActualWidth)
                         {
                             this.videoContainer.Height = base.ActualWidth;
-                            double num4 = (double)num2 / (double)base.ActualWidth;
-                            this.videoContainer.Width = (double)((int)((double)num / num4));
+                            this.videoContainer.Width = (int)(imageWidth / (imageHeight / base.ActualWidth));
                         }
                     }
                     else
                     {
                         this.videoContainer.Height = base.ActualWidth;
-                        double num5 = (double)num2 / (double)base.ActualWidth;
-                        this.videoContainer.Width = (double)((int)((double)num / num5));
+                        this.videoContainer.Width = (int)(imageWidth / (imageHeight / base.ActualWidth));
                         if (this.videoContainer.Width > base.ActualHeight)
                         {
                             this.videoContainer.Width = base.ActualHeight;
-                            double num6 = (double)num / (double)base.ActualHeight;
-                            this.videoContainer.Height = (double)((int)((double)num2 / num6));
+                            this.videoContainer.Height = (int)(imageHeight / (imageWidth / base.ActualHeight));
                         }
                     }
                 }
-                else if (num / num2 > 0)
+                else if (imageWidth / imageHeight > 0)
                 {
                     this.videoContainer.Width = base.ActualWidth;
-                    double num7 = (double)num / (double)base.ActualWidth;
-                    this.videoContainer.Height = (double)((int)((double)num2 / num7));
+                    this.videoContainer.Height = (int)(imageHeight / (imageWidth / base.ActualWidth));
                     if (this.videoContainer.Height > base.ActualHeight)
                     {
                         this.videoContainer.Height = base.ActualHeight;
-                        double num8 = (double)num2 / (double)base.ActualHeight;
-                        this.videoContainer.Width = (double)((int)((double)num / num8));
+                        this.videoContainer.Width = (int)(imageWidth / (imageHeight / base.ActualHeight));
                     }
                 }
                 else
                 {
                     this.videoContainer.Height = base.ActualHeight;
-                    double num9 = (double)num2 / (double)base.ActualHeight;
-                    this.videoContainer.Width = (double)((int)((double)num / num9));
+                    this.videoContainer.Width = (int)(imageWidth / (imageHeight / base.ActualHeight));
                     if (this.videoContainer.Width > base.ActualWidth)
                     {
                         this.videoContainer.Width = base.ActualWidth;
-                        double num10 = (double)num / (double)base.ActualWidth;
-                        this.videoContainer.Height = (double)((int)((double)num2 / num10));
+                        this.videoContainer.Height = (int)(imageHeight / (imageWidth / base.ActualWidth));
                     }
                 }
             }
@@ -808,12 +783,12 @@ namespace Aerodrom
         {
             public VideoWindow owner;
 
-            public int volumePercent;
+            public int bufferPercent;
 
             /// <summary>
             /// Below 10%: the player is hidden behind the buffering text.
             /// </summary>
-            public void aba()
+            public void ShowBuffering()
             {
                 this.owner.statusLabel.Content = this.owner.bufferingText;
                 this.owner.statusLabel.Visibility = Visibility.Visible;
@@ -824,9 +799,9 @@ namespace Aerodrom
             /// <summary>
             /// 10 to 89% while a reveal is pending: the buffering text with the percent.
             /// </summary>
-            public void abb()
+            public void ShowBufferingPercent()
             {
-                this.owner.statusLabel.Content = this.owner.bufferingText + " " + this.volumePercent + "%";
+                this.owner.statusLabel.Content = this.owner.bufferingText + " " + this.bufferPercent + "%";
                 this.owner.statusLabel.Visibility = Visibility.Visible;
                 this.owner.statusOverlay.Visibility = Visibility.Visible;
             }
