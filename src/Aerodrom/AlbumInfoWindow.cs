@@ -42,9 +42,9 @@ namespace Aerodrom
 
 		private bool closeButtonReady = true;
 
-		public AlbumInfoWindow(object device)
+		public AlbumInfoWindow(StreamServer streamServer)
 		{
-			streamServer = (StreamServer)device;
+			this.streamServer = streamServer;
 			InitializeComponent();
 			flipTimer = new DispatcherTimer();
 			flipTimer.Interval = TimeSpan.FromSeconds(30.0);
@@ -116,8 +116,7 @@ namespace Aerodrom
 				Topmost = true;
 				try
 				{
-					Dispatcher dispatcher = App.GetAlbumInfoWindow().Dispatcher;
-					dispatcher.Invoke(new Action(state.Run));
+					App.GetAlbumInfoWindow().Dispatcher.Invoke(new Action(state.Run));
 				}
 				catch (Exception)
 				{
@@ -143,8 +142,7 @@ namespace Aerodrom
 			state.owner = this;
 			try
 			{
-				Dispatcher dispatcher = App.GetAlbumInfoWindow().Dispatcher;
-				dispatcher.Invoke(new Action(state.Run));
+				App.GetAlbumInfoWindow().Dispatcher.Invoke(new Action(state.Run));
 			}
 			catch (Exception)
 			{
@@ -167,8 +165,7 @@ namespace Aerodrom
 			state.owner = this;
 			try
 			{
-				Dispatcher dispatcher = App.GetAlbumInfoWindow().Dispatcher;
-				dispatcher.Invoke(new Action(state.Run));
+				App.GetAlbumInfoWindow().Dispatcher.Invoke(new Action(state.Run));
 			}
 			catch (Exception)
 			{
@@ -182,8 +179,7 @@ namespace Aerodrom
 			state.owner = this;
 			try
 			{
-				Dispatcher dispatcher = App.GetAlbumInfoWindow().Dispatcher;
-				dispatcher.Invoke(new Action(state.Run));
+				App.GetAlbumInfoWindow().Dispatcher.Invoke(new Action(state.Run));
 			}
 			catch (Exception)
 			{

@@ -46,9 +46,9 @@ namespace Aerodrom
 
         #region Constructor & destructor
         
-        public PhotoWindow(object playbackController)
+        public PhotoWindow(StreamServer playbackController)
         {
-            this.m_PlaybackController = (StreamServer)playbackController;
+            this.m_PlaybackController = playbackController;
             InitializeComponent();
 
             // FindResource only works after InitializeComponent has loaded the window resources.
@@ -163,7 +163,7 @@ namespace Aerodrom
             this.m_MoveStoryboard = (Storyboard)FindResource("MoveStoryboard");
             // m_MaxMoveTime is zero, so the storyboard and every child run for 10 s. The target
             // names are cleared because ZoomAndScroll assigns the image as the target object.
-            this.m_MoveStoryboard.Duration = new Duration(m_MaxMoveTime.Add(TimeSpan.FromSeconds(10)));
+            this.m_MoveStoryboard.Duration = new Duration(m_MaxMoveTime.Add(TimeSpan.FromSeconds(m_MaxMoveTimeSeconds)));
 
             foreach (Timeline timeline in this.m_MoveStoryboard.Children)
             {
@@ -340,7 +340,7 @@ namespace Aerodrom
             }
 
             // Begin is called as controllable so that Stop in HideWindow can halt it.
-            this.m_MoveStoryboard.Begin((FrameworkElement)image, true);
+            this.m_MoveStoryboard.Begin(image, true);
         }
 
         #region WindowsEvents
