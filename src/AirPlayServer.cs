@@ -183,14 +183,12 @@ public sealed class AirPlayServer : IDisposable
 
     public void StopListeners()
     {
-        TcpClient tClient = null;
         //Terminate the remaining clients
         lock (m_nestedTcpClients)
         {
-            foreach (TcpClient tmpClient in m_nestedTcpClients.Values)
+            foreach (TcpClient tClient in m_nestedTcpClients.Values)
             {
-                tClient = tmpClient;
-                if (tClient.Connected == true)
+                if (tClient.Connected)
                     tClient.Close();
             }
         }
@@ -220,8 +218,7 @@ public sealed class AirPlayServer : IDisposable
         {
             MessageBox.Show(String.Format(m_rm.GetString("ErrorStartServer"), se.Message), m_rm.GetString("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
             StopListeners();
-            Dispatcher tDispatcher = Application.Current.Dispatcher;
-            tDispatcher.Invoke(new Action(FireAppShutdown));
+            Application.Current.Dispatcher.Invoke(new Action(FireAppShutdown));
             return;
         }
         
@@ -243,8 +240,7 @@ public sealed class AirPlayServer : IDisposable
         {
             MessageBox.Show(String.Format(m_rm.GetString("ErrorStartServer"), se.Message), m_rm.GetString("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
             StopListeners();
-            Dispatcher tDispatcher = Application.Current.Dispatcher;
-            tDispatcher.Invoke(new Action(FireAppShutdown));
+            Application.Current.Dispatcher.Invoke(new Action(FireAppShutdown));
             return;
         }
         
@@ -266,8 +262,7 @@ public sealed class AirPlayServer : IDisposable
         {
             MessageBox.Show(String.Format(m_rm.GetString("ErrorStartServer"), se.Message), m_rm.GetString("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
             StopListeners();
-            Dispatcher tDispatcher = Application.Current.Dispatcher;
-            tDispatcher.Invoke(new Action(FireAppShutdown));
+            Application.Current.Dispatcher.Invoke(new Action(FireAppShutdown));
             return;
         }
         
@@ -289,8 +284,7 @@ public sealed class AirPlayServer : IDisposable
         {
             MessageBox.Show(String.Format(m_rm.GetString("ErrorStartServer"), se.Message), m_rm.GetString("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
             StopListeners();
-            Dispatcher tDispatcher = Application.Current.Dispatcher;
-            tDispatcher.Invoke(new Action(FireAppShutdown));
+            Application.Current.Dispatcher.Invoke(new Action(FireAppShutdown));
             return;
         }
         
@@ -365,7 +359,7 @@ public sealed class AirPlayServer : IDisposable
                 StringBuilder IncomingASCIIData = new StringBuilder();
                 int nbytes = 0;
                 var localServer = client.Client.LocalEndPoint.ToString();
-                var cncPort = localServer.Substring(localServer.LastIndexOf(':') + 1);
+                var localPort = localServer.Substring(localServer.LastIndexOf(':') + 1);
                 try
                 {
                     nbytes = netstream.Read(bytes, 0, bytes.Length);
@@ -441,7 +435,7 @@ public sealed class AirPlayServer : IDisposable
                         }
                         if (!handled)
                         {
-                            if (cncPort.Equals("7100"))
+                            if (localPort.Equals(m_metaDataPort.ToString()))
                             {
                                 Handle_RTSP_Data(client, netstream, lcache.ToArray());
                             }
@@ -544,8 +538,7 @@ public sealed class AirPlayServer : IDisposable
 
     private void Handle_RTSP_Data(TcpClient client, NetworkStream netstream, byte[] input)
     {
-        byte[] t_input = (byte[])input;
-        if (t_input.Length > 0)
+        if (input.Length > 0)
         {
             NetworkHelper.SendOkResponse(netstream);
         }
