@@ -22,14 +22,14 @@ internal sealed class TaskbarPositioner
 
     public TaskbarEdge GetEdge()
     {
-        return (TaskbarEdge)(int)m_Appbar.uEdge;
+        return (TaskbarEdge)m_Appbar.uEdge;
     }
 
     /// <summary>
     /// Get the desktop's working area
     /// </summary>
     /// <returns>A Rectangle value that represents the desktop working area</returns>
-    public Rectangle GetTaskbarBounds()
+    public Rectangle GetWorkArea()
     {
         int uResult = 0;
         NativeMethods.NativeRect Rect = new NativeMethods.NativeRect();
@@ -63,7 +63,7 @@ internal sealed class TaskbarPositioner
 
         if (myPtr != IntPtr.Zero)
         {
-            if (((IntPtr)NativeMethods.SHAppBarMessage(ABM_GETTASKBARPOS, ref m_Appbar)).ToInt32() != 1)
+            if (NativeMethods.SHAppBarMessage(ABM_GETTASKBARPOS, ref m_Appbar).ToInt32() != 1)
             {
                 throw new Exception("Failed to communicate with the given AppBar");
             }

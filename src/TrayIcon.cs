@@ -47,11 +47,11 @@ public static class TrayIcon
 		TrayNotifyIcon.Visible = true;
 
 		// This is to create the menu options -- Check Assembly for culture based Resources
-		Assembly Application = Assembly.GetExecutingAssembly();
+		Assembly assembly = Assembly.GetExecutingAssembly();
 
         // The base name must match the embedded resources. GetString uses the current UI culture
         // and falls back to the neutral resources.
-        resourceManager = new ResourceManager("Aerodrom.Properties.Resources", Application);
+        resourceManager = new ResourceManager("Aerodrom.Properties.Resources", assembly);
         // We're just being accurate in contruction of our menu. Otherwise localization failes.
         MenuItem[] MenuItems = new MenuItem[] {
 			new MenuItem(resourceManager.GetString("LaunchAerodromWebsite"),new EventHandler(MenuItemHandlerLaunchWebsite)),

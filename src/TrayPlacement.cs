@@ -8,7 +8,7 @@ public static class TrayPlacement
     {
         TaskbarPositioner positioner = new TaskbarPositioner();
         positioner.SelectTaskbar();
-        System.Drawing.Rectangle workArea = positioner.GetTaskbarBounds();
+        System.Drawing.Rectangle workArea = positioner.GetWorkArea();
         int x = 0;
         int y = 0;
         if (positioner.GetEdge() == TaskbarPositioner.TaskbarEdge.Left)
