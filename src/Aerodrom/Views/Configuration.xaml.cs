@@ -243,9 +243,9 @@ namespace Aerodrom.Views
             return;
         }
 
-        private void onKeyUpPort(object sender, KeyEventArgs e)
+        private void onKeyDownVideoPort(object sender, KeyEventArgs e)
         {
-            // This is the same filter as onKeyDownPort. It is hooked to the second port's KeyDown.
+            // This is the same filter as onKeyDownPort, for the second port.
             e.Handled =
                  e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Tab &&
                  (e.Key < Key.Left || e.Key > Key.Down) && (         // Editing keys pass
@@ -295,12 +295,12 @@ namespace Aerodrom.Views
             return;
         }
 
-        private void renderUsingLib32(object sender, RoutedEventArgs e)
+        private void runWindowedDisabled(object sender, RoutedEventArgs e)
         {
             configKey.SetValue("RunWindowed", false);
         }
 
-        private void renderUsingLib64(object sender, RoutedEventArgs e)
+        private void runWindowedEnabled(object sender, RoutedEventArgs e)
         {
             configKey.SetValue("RunWindowed", true);
         }
