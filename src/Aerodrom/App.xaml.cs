@@ -253,9 +253,8 @@ namespace Aerodrom
         {
             string strIFaceIndex = "local";
             string strServType = "_raop._tcp"; // Remote Audio Output Protocol
-            string AirTunesMACAddrOfAirTunes = NetworkHelper.GetMacByIndex(m_NetworkAdapter);
-            AirTunesMACAddrOfAirTunes = AirTunesMACAddrOfAirTunes.Replace(":", "");
-            string strServName = String.Format("{0}@{1}", AirTunesMACAddrOfAirTunes, m_DeviceName);
+            string macAddress = NetworkHelper.GetMacByIndex(m_NetworkAdapter).Replace(":", "");
+            string strServName = String.Format("{0}@{1}", macAddress, m_DeviceName);
 
             m_AirTunesMDNS = new NetService(strIFaceIndex, strServType, strServName, m_NetworkPortAirPlay + 83);
             m_AirTunesMDNS.AllowMultithreadedCallbacks = true;
@@ -302,7 +301,7 @@ namespace Aerodrom
         { 
             string strIFaceIndex = "local";
             string strServType = "_airplay._tcp";
-            string airPlayMACAddrOfAirTunes = NetworkHelper.GetMacByIndex(m_NetworkAdapter);
+            string macAddress = NetworkHelper.GetMacByIndex(m_NetworkAdapter);
             String strServName = String.Format("{0}", m_DeviceName);
 
             this.m_AirPlayMDNS = new NetService(strIFaceIndex, strServType, strServName, m_NetworkPortMirroring + 83);
@@ -317,7 +316,7 @@ namespace Aerodrom
             service.Add("model", "Aerodrom,1");
             service.Add("features", "77");
             
-            service.Add("deviceid", airPlayMACAddrOfAirTunes);
+            service.Add("deviceid", macAddress);
             service.Add("srcvers", m_FairplayVersion);
 
             m_AirPlayMDNS.TXTRecordData = NetService.DataFromTXTRecordDictionary(service);
