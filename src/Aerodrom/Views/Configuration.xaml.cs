@@ -243,23 +243,6 @@ namespace Aerodrom.Views
             return;
         }
 
-        private void onKeyDownVideoPort(object sender, KeyEventArgs e)
-        {
-            // This is the same filter as onKeyDownPort, for the second port.
-            e.Handled =
-                 e.Key != Key.Back && e.Key != Key.Delete && e.Key != Key.Tab &&
-                 (e.Key < Key.Left || e.Key > Key.Down) && (         // Editing keys pass
-                 e.Key > Key.D9 ||                                   // Only digits of the main keyboard
-                 e.Key < Key.D0 ||
-                 Keyboard.IsKeyDown(Key.LeftCtrl) ||
-                 Keyboard.IsKeyDown(Key.RightCtrl) ||
-                 Keyboard.IsKeyDown(Key.LeftAlt) ||
-                 Keyboard.IsKeyDown(Key.RightAlt) ||
-                 Keyboard.IsKeyDown(Key.LeftShift) ||
-                 Keyboard.IsKeyDown(Key.RightShift));
-            return;
-        }
-
         private void onChangedPort(object sender, TextChangedEventArgs e)
         {
             int port;
