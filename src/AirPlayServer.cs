@@ -95,10 +95,11 @@ public sealed class AirPlayServer : IDisposable
     public AirPlayServer(int PreferredPort, string tPath, string deviceId, string networkAdapter, string screenToUse)
     {
         m_networkAdapter = networkAdapter;
-        m_serverAddress = NetworkHelper.GetIpAddressesByIndex(m_networkAdapter).FirstOrDefault();
-        if (NetworkHelper.GetIpAddressesByIndex(m_networkAdapter).Count() > 1)
+        string[] addresses = NetworkHelper.GetIpAddressesByIndex(m_networkAdapter);
+        m_serverAddress = addresses.FirstOrDefault();
+        if (addresses.Length > 1)
         {
-            m_serverAddressAlt = NetworkHelper.GetIpAddressesByIndex(m_networkAdapter)[1];
+            m_serverAddressAlt = addresses[1];
         }
         m_screenToUse = screenToUse;
 
