@@ -396,8 +396,8 @@ namespace Aerodrom
         {
             if (!this.isDragging)
             {
-                this.positionSlider.Value = this.player.Position.TotalSeconds;
                 TimeSpan t = this.player.Position;
+                this.positionSlider.Value = t.TotalSeconds;
                 this.elapsedLabel.Content = this.FormatTime(t);
                 this.remainingLabel.Content = "-" + this.FormatTime(this.player.Duration - t);
             }
